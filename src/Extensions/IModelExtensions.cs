@@ -1,0 +1,30 @@
+using SimioAPI;
+using System.Linq;
+
+namespace TeltaLix.Extensions
+{
+    public static class IModelExtensions
+    {
+        /// <summary>
+        /// Sets only the first property with exactly this name; does nothing when no property has
+        /// that name.
+        /// </summary>
+        public static void WriteProperty(this IModel io, string propertyName, string value)
+        {
+            var property = io.Properties.FirstOrDefault(x => x.Name == propertyName);
+            if (property != null)
+            {
+                property.Value = value;
+            }
+        }
+
+        /// <summary>
+        /// Returns null when no property has that name.
+        /// </summary>
+        public static string ReadProperty(this IModel io, string propertyName)
+        {
+            var property = io.Properties.FirstOrDefault(x => x.Name == propertyName);
+            return property != null ? property.Value : null;
+        }
+    }
+}

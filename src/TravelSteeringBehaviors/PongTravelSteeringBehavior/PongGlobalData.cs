@@ -1,0 +1,9 @@
+namespace TeltaLix.TravelSteeringBehaviors.PongTravelSteeringBehavior
+{
+    /// <summary>
+    /// Marker type for the GlobalData cast in PongDefinition.
+    /// </summary>
+    public class PongGlobalData : GlobalDataBase
+    {
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using TeltaLix.IntelligentObjects;
+using SimioAPI;
+using SimioAPI.Extensions;
+
+namespace TeltaLix.TravelSteeringBehaviors
+{
+    public abstract class TravelSteeringBehaviorBase
+    {
+        /// <summary>
+        /// Resolved on the first Steer call and kept for the life of this behaviour.
+        /// </summary>
+        private AgentBase _agent;
+        public abstract Type TravelSteeringType { get; }
+        
+        public virtual void Steer(ITravelSteeringBehaviorContext context)
+        {
+            if (_agent == null)
+            {
+                // Matches by hierarchical display name, so two entities with the same name would
+                // share an agent.
+                _agent = AgentLibraryAddIn.Context.ExecutionContext.AgentsInFreespace().FirstOrDefault(x => x.HierarchicalDisplayName == context.EntityData.HierarchicalDisplayName);
+            }
+
+            if (_agent == null)
+            {
+                // Fallback when the entity is not among the add-in's free-space agents.
+                _agent = new AgentBase(context.EntityData, TravelSteeringType);
+            }
+            
+            _agent.DoSteer(context);
+        }
+
+        public virtual void OnTravelCancelling(IExecutionContext context)
+        {
+        }
+
+        public virtual void OnTravelSuspended()
+        {
+        }
+
+        public virtual void OnTravelResumed()
+        {
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using SimioAPI;
+using SimioAPI.Extensions;
+
+namespace TeltaLix.TravelSteeringBehaviors
+{
+    public abstract class TravelSteeringBehaviorDefinitionBase
+    {
+        public abstract ITravelSteeringBehavior CreateTravelSteeringBehavior(IPropertyReaders properties, ITravelSteeringBehaviorCreationContext executionContext);
+
+        /// <summary>
+        /// Creation is refused until the add-in has run, because initialisation reads walls and
+        /// objects through AddIn.Context.
+        /// </summary>
+        protected bool IsReady(ITravelSteeringBehaviorCreationContext context)
+        {
+
+            // Reports a model error instead of throwing, and the caller then returns null instead
+            // of a behaviour.
+            if (!AddIn.Executing)
+            {
+                context.ExecutionInformation.ReportError("You have to execute the 'Simio AgentLibrary'-AddIn first.");
+                return false;
+            }
+
+            return true;
+        }
+
+        public abstract string Name { get; }
+
+        public abstract string Description { get; }
+
+        public abstract Guid UniqueID { get; }
+
+        /// <summary>
+        /// Every behaviour gets the update interval property; subclasses add their own properties
+        /// after calling this.
+        /// </summary>
+        public virtual void DefineSchema(IPropertyDefinitions propertyDefinitions)
+        {
+            var p1 = propertyDefinitions.AddExpressionProperty("UpdateTimeInterval", "0.5") as IExpressionPropertyDefinition;
+            if (p1 != null)
+            {
+                p1.UnitType = SimioUnitType.Time;
+                p1.DefaultUnit.Time = TimeUnit.Seconds;
+                p1.Description = "How often does the direction change.";
+                p1.Required = true;
+                p1.DisplayName = "Update Time Interval";
+                p1.Visible = this.TimeIntervalPropertyVisible;
+            }
+        }
+
+        /// <summary>
+        /// Subclasses override this to hide the interval when they do not steer on a timer.
+        /// </summary>
+        protected virtual bool TimeIntervalPropertyVisible
+        {
+            get { return true; }
+        }
+    }
+}
