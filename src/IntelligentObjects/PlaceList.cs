@@ -32,7 +32,7 @@ namespace TeltaLix.IntelligentObjects
         {
 
             var result = new PlaceList(data, executionContext);
-            var list = AddIn.Context.ActiveModel.Facility.IntelligentObjects.Where(x => x.TypeName == "Place");
+            var list = AgentLibraryAddIn.Context.DesignContext.ActiveModel.Facility.IntelligentObjects.Where(x => x.TypeName == "Place");
             foreach (var place in list)
             {
                 result.Add(new Place(executionContext, place, data));

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using TeltaLix.IntelligentObjects;
 using SimioAPI;
 using TeltaLix.Types;
+using TeltaLix.Algorithms.AStar;
 
 namespace TeltaLix.TravelSteeringBehaviors
 {
@@ -17,6 +18,13 @@ namespace TeltaLix.TravelSteeringBehaviors
         public AgentSink AgentSink { get; set; }
         public IPropertyReaders SteeringBehaviorProperties { get; set; }
         public IRandom Random { get; set; }
+        /// <summary>
+        /// Navigation grid cells per metre.
+        /// </summary>
+        public double PathFindingResolution { get; set; }
+        public int Population { get; set; }
+        public PlaceList Places { get; set; }
+        public SpatialAStar<PathNode, object> AStar { get; set; }
 
         /// <summary>
         /// Unchecked cast that throws InvalidCastException if the instance is of another type.

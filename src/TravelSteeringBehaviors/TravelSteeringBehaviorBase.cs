@@ -13,6 +13,21 @@ namespace TeltaLix.TravelSteeringBehaviors
         /// </summary>
         private AgentBase _agent;
         public abstract Type TravelSteeringType { get; }
+
+        protected TravelSteeringBehaviorBase()
+        {
+        }
+
+        /// <summary>
+        /// The first behaviour created in a run hands its property readers to the run's data.
+        /// </summary>
+        protected TravelSteeringBehaviorBase(IPropertyReaders properties, GlobalDataBase globalData)
+        {
+            if (globalData.SteeringBehaviorProperties == null)
+            {
+                globalData.SteeringBehaviorProperties = properties;
+            }
+        }
         
         public virtual void Steer(ITravelSteeringBehaviorContext context)
         {

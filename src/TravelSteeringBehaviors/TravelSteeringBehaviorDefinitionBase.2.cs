@@ -10,19 +10,20 @@ namespace TeltaLix.TravelSteeringBehaviors
 
         /// <summary>
         /// Creation is refused until the add-in has run, because initialisation reads walls and
-        /// objects through AddIn.Context.
+        /// objects through AgentLibraryAddIn.Context.
         /// </summary>
         protected bool IsReady(ITravelSteeringBehaviorCreationContext context)
         {
 
             // Reports a model error instead of throwing, and the caller then returns null instead
             // of a behaviour.
-            if (!AddIn.Executing)
+            if (!AgentLibraryAddIn.Executing)
             {
                 context.ExecutionInformation.ReportError("You have to execute the 'Simio AgentLibrary'-AddIn first.");
                 return false;
             }
 
+            AgentLibraryAddIn.Context.SetExecutionContext(context, configuration => { });
             return true;
         }
 

@@ -1,5 +1,4 @@
 using TeltaLix.IntelligentObjects.Agent.SteeringBehavior;
-using TeltaLix.TravelSteeringBehaviors.WalkTravelSteeringBehavior;
 using SimioAPI;
 using SimioAPI.Extensions;
 using System;

@@ -1,7 +1,6 @@
 using TeltaLix.Extensions;
 using TeltaLix.IntelligentObjects;
 using TeltaLix.IntelligentObjects.Agent;
-using TeltaLix.TravelSteeringBehaviors.WalkTravelSteeringBehavior;
 using SimioAPI;
 using SimioAPI.Extensions;
 using System;
@@ -42,7 +41,7 @@ namespace TeltaLix.TravelSteeringBehaviors.PongTravelSteeringBehavior
 
             s = new PongGlobalData
             {
-                Segments = AddIn.Context.ReadAllSegments()
+                Segments = AgentLibraryAddIn.Context.DesignContext.ReadAllSegments()
             };
             // Save s in the global data so the data can be accessed later
             executionContext.GlobalData = s;

@@ -10,7 +10,6 @@ using System.Linq;
 using TeltaLix.Types.Extensions;
 using TeltaLix.Types;
 using TeltaLix.Algorithms.AStar;
-using TeltaLix.TravelSteeringBehaviors.WalkTravelSteeringBehavior;
 
 namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
 {
@@ -88,7 +87,7 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
             {
                 resolution = 1 / resolution;
             }
-            List<LineSegment> segments = AddIn.Context.ReadAllSegments();
+            List<LineSegment> segments = AgentLibraryAddIn.Context.DesignContext.ReadAllSegments();
 
             s = new PathFindingGlobalData
             {
@@ -102,7 +101,7 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
             var refprop = (IIntelligentObjectReferencePropertyReader)prop;
             var obj = refprop.GetIntelligentObjectReference(executionContext);
             var s1 = obj.GetElementTypeName();
-            foreach (var io in AddIn.Context.ActiveModel.Facility.IntelligentObjects)
+            foreach (var io in AgentLibraryAddIn.Context.DesignContext.ActiveModel.Facility.IntelligentObjects)
             {
                 if (io.ObjectName == s1)
                 {
@@ -137,7 +136,7 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
             double zmin = 0.0d;
 
             // Go Through All Intelligent Objects
-            foreach (var io in AddIn.Context.ActiveModel.Facility.IntelligentObjects)
+            foreach (var io in AgentLibraryAddIn.Context.DesignContext.ActiveModel.Facility.IntelligentObjects)
             {
                 xmax = Math.Max(xmax, io.Location.X);
                 xmin = Math.Min(xmin, io.Location.X);

@@ -154,6 +154,36 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
             CurrentContext.Calendar.ScheduleEvent(CurrentContext.Calendar.TimeNow + TimeInterval, null, _ => Steer(CurrentContext));
         }
 
+        protected void FinishMove(ITravelSteeringBehaviorContext context)
+        {
+            CurrentContext = context;
+            FinishMove();
+        }
+
+        protected void DoNotMove(ITravelSteeringBehaviorContext context)
+        {
+            CurrentContext = context;
+            DoNotMove();
+        }
+
+        protected void Move(ITravelSteeringBehaviorContext context, Vector2 direction, double? newVelocity = null)
+        {
+            CurrentContext = context;
+            Move(direction, newVelocity);
+        }
+
+        protected void SetLocation(ITravelSteeringBehaviorContext context, Vector3 location)
+        {
+            CurrentContext = context;
+            SetLocation(location);
+        }
+
+        protected void RegisterNextEvent(ITravelSteeringBehaviorContext context)
+        {
+            CurrentContext = context;
+            RegisterNextEvent();
+        }
+
         public void SetPreferredMovement(TravelSteeringMovement movement)
         {
             CurrentContext.SetPreferredMovement(movement);

@@ -327,7 +327,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
                                 {
                                     // An internal transition keeps the state and runs no entry or
                                     // exit actions; re-entry runs both.
-                                    stateConfiguration.InternalTransitionIf(transition, () => guard(), () => { });
+                                    stateConfiguration.InternalTransitionIf(transition, _ => guard(), () => { });
                                 }
                                 else
                                 {

@@ -26,7 +26,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine 
         private readonly List<ValidationMessage> validationResult = new List<ValidationMessage>();
         private readonly List<AgentTypeClass> agentTypeClassList = new List<AgentTypeClass>();
         private readonly List<Function> functionList = new List<Function>();
-        private readonly IModel model;
+        private readonly SimioAPI.IModel model;
         private ICodeProviderConfig _config;
         private List<IAgentType> _agentTypes;
         private AsmHelper asmHelper;
@@ -40,7 +40,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine 
             ConfigCSScript();
         }
 
-        public CodeProvider(IModel model) {
+        public CodeProvider(SimioAPI.IModel model) {
             this.model = model;
         }
 
@@ -169,7 +169,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine 
             return asmHelper.GetMethod<T>(agentType, method, args);
         }
 
-        public static string GetCodeFile(IModel model) {
+        public static string GetCodeFile(SimioAPI.IModel model) {
             var directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Simio", "AgentLibrary");
             if (!Directory.Exists(directory)) {
                 Directory.CreateDirectory(directory);

@@ -12,7 +12,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
     /// Shares its simple name with the API IAgentType. Files importing both namespaces must qualify
     /// it.
     /// </summary>
-    public interface IAgentType
+    public interface IAgentType : API.IAgentType
     {
         Guid Id { get; }
         string Name { get; }

@@ -49,7 +49,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
         /// when none accepts it or when Build gives null. Build must have been called first, or the
         /// list is null.
         /// </summary>
-        public AgentStateMachine.Runtime Run(API.AgentBase agent)
+        public AgentStateMachine.Runtime Run(AgentBase agent)
         {
             var selected = agentStateMachines.SingleOrDefault(x => x.CanRunFor(agent));
             return selected?.Build(agent)?.Run();
@@ -128,7 +128,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
                 .Where(x => x.IsAgent())
                 .Select(x => new AgentType(x).Load())
                 .Where(x => !x.Ignore)
-                .OfType<API.IAgentType>()
+                .OfType<IAgentType>()
                 .ToList();
 
             codeProvider.RegisterAgentTypes(agTypes);

@@ -2,7 +2,6 @@ using Easy.MessageHub;
 using TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.Actions;
 using TeltaLix.TravelSteeringBehaviors;
 using System;
-using TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Execution;
 using TeltaLix.Types;
 
 namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine.API

@@ -1,6 +1,5 @@
 using SimioAPI;
 using TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.Actions;
-using TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Execution;
 using TeltaLix.IntelligentObjects.Agent.SteeringBehavior;
 
 namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine.API

@@ -11,7 +11,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine.
         /// These hooks are empty and not virtual, so a derived method with the same signature hides
         /// them, and a call through this base type still runs the empty version.
         /// </summary>
-        protected AgentTypeBase(IAgentType agentType, IAgent agent) : base(agentType, agent)
+        protected AgentTypeBase(API.IAgentType agentType, IAgent agent) : base(agentType, agent)
         {
         }
 

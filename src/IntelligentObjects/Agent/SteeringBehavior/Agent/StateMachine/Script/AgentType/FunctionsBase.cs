@@ -11,7 +11,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine.
         /// Only forwards the agent type and agent to ApiBase so that Functions inherits its state
         /// and messaging access.
         /// </summary>
-        protected FunctionsBase(IAgentType agentType, IAgent agent) : base(agentType, agent)
+        protected FunctionsBase(API.IAgentType agentType, IAgent agent) : base(agentType, agent)
         {
         }
     }
