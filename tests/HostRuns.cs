@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using TeltaLix.IntelligentObjects;
 using HostStandIn;
 
 namespace TeltaLix.Tests
@@ -8,7 +11,7 @@ namespace TeltaLix.Tests
     /// </summary>
     public static class HostRuns
     {
-        public static DesignContext Load(string exampleFile, StringWriter log)
+        public static string ExamplePath(string exampleFile)
         {
             var directory = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(directory.FullName, "TeltaLix.slnx")))
@@ -16,9 +19,47 @@ namespace TeltaLix.Tests
                 directory = directory.Parent;
             }
 
-            var design = DesignContext.Load(Path.Combine(directory.FullName, "examples", exampleFile), typeof(AgentLibraryAddIn).Assembly);
+            return Path.Combine(directory.FullName, "examples", exampleFile);
+        }
+
+        public static DesignContext Load(string exampleFile, StringWriter log)
+        {
+            var design = DesignContext.Load(ExamplePath(exampleFile), typeof(AgentLibraryAddIn).Assembly);
             design.Log = log;
             return design;
+        }
+
+        /// <summary>
+        /// Runs a model of tests/Data with a fresh add-in context, as a run after the add-in's Execute,
+        /// and returns the agents the run created.
+        /// </summary>
+        public static List<AgentBase> RunAgents(string dataFile, int entities = 3)
+        {
+            var design = DesignContext.Load(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data", dataFile), typeof(AgentLibraryAddIn).Assembly);
+            design.Log = new StringWriter();
+            design.ActiveModel.File.Entities[0].Count = entities;
+            AgentLibraryAddIn.Context = new AgentSimulationContext(design);
+            design.Run();
+            return AgentLibraryAddIn.Context.ExecutionContext.AgentsInFreespace().ToList();
+        }
+
+        /// <summary>
+        /// Runs HostRun with the model file and arguments, as the README's start does, and returns what it printed.
+        /// </summary>
+        public static string Start(string exampleFile, string arguments)
+        {
+            var baseDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
+            var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(baseDirectory, "HostRun.exe")}\" \"{ExamplePath(exampleFile)}\" {arguments}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
         }
     }
 }
