@@ -35,12 +35,21 @@ namespace TeltaLix.Tests
         /// </summary>
         public static List<AgentBase> RunAgents(string dataFile, int entities = 3)
         {
-            var design = DesignContext.Load(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data", dataFile), typeof(AgentLibraryAddIn).Assembly);
+            Run(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data", dataFile), entities);
+            return AgentLibraryAddIn.Context.ExecutionContext.AgentsInFreespace().ToList();
+        }
+
+        /// <summary>
+        /// Runs a model file in this process with a fresh add-in context and the given number of entities.
+        /// </summary>
+        public static DesignContext Run(string modelFile, int entities)
+        {
+            var design = DesignContext.Load(modelFile, typeof(AgentLibraryAddIn).Assembly);
             design.Log = new StringWriter();
             design.ActiveModel.File.Entities[0].Count = entities;
             AgentLibraryAddIn.Context = new AgentSimulationContext(design);
             design.Run();
-            return AgentLibraryAddIn.Context.ExecutionContext.AgentsInFreespace().ToList();
+            return design;
         }
 
         /// <summary>

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SimioAPI;
 using TeltaLix.Extensions;
 using TeltaLix.TravelSteeringBehaviors;
 using TeltaLix.Types;
+using TeltaLix.Utils;
 
 namespace TeltaLix.IntelligentObjects
 {
@@ -19,6 +21,7 @@ namespace TeltaLix.IntelligentObjects
         private readonly IIntelligentObject intelligentObject;
         private readonly List<AgentBase> agents = new List<AgentBase>();
         private readonly List<Place> subPlaces = new List<Place>();
+        private readonly Dictionary<AgentBase, PlaceLocation> locations = new Dictionary<AgentBase, PlaceLocation>();
 
         public Place(IExecutionContext executionContext, IIntelligentObject intelligentObject, GlobalDataBase data)
         {
@@ -59,7 +62,11 @@ namespace TeltaLix.IntelligentObjects
 
         public void Add(AgentBase agent) => agents.Add(agent);
 
-        public void Remove(AgentBase agent) => agents.Remove(agent);
+        public void Remove(AgentBase agent)
+        {
+            agents.Remove(agent);
+            locations.Remove(agent);
+        }
 
         /// <summary>
         /// The weight with which agents draw this place; a sink place is weighted by its leave rate.
@@ -69,13 +76,53 @@ namespace TeltaLix.IntelligentObjects
             return IsSinkPlace ? data.AgentSink.GetLeaveRate(time) : intelligentObject.Properties.ReadDouble("Weight", 0);
         }
 
-        public bool TryGetLocation(AgentBase agent, out PlaceLocation location) => throw new NotImplementedException(AgentPathIssue);
+        /// <summary>
+        /// The agent's goal spot in this place: a random walkable spot, chosen once while the agent
+        /// belongs to the place, with the A* path from where the agent is. False when no path leads there.
+        /// </summary>
+        public bool TryGetLocation(AgentBase agent, out PlaceLocation location)
+        {
+            if (!locations.TryGetValue(agent, out location))
+            {
+                var goal = GetRandomLocation();
+                location = RecomputePath(agent, agent.Location.ToVector2(), new PlaceLocation(new FacilityLocation(goal.X, goal.Y, goal.Z), null));
+            }
 
-        public PlaceLocation RecomputePath(AgentBase agent, Vector2 from, PlaceLocation location) => throw new NotImplementedException(AgentPathIssue);
+            return location.Path.First.HasValue;
+        }
 
-        public Vector3 GetRandomLocation() => throw new NotImplementedException(AgentPathIssue);
+        /// <summary>
+        /// The same goal spot with a new path from the given point; a path without way points when
+        /// the goal cannot be reached.
+        /// </summary>
+        public PlaceLocation RecomputePath(AgentBase agent, Vector2 from, PlaceLocation location)
+        {
+            var aStar = data.AStar;
+            var goal = location.Location.ToVector2();
+            var nodes = aStar.Search(from, goal, null);
+            var points = nodes == null ? Enumerable.Empty<Vector2>() : nodes.Skip(1).Take(nodes.Count - 2).Select(aStar.ToWorld).Concat(new[] { goal });
+            var result = new PlaceLocation(location.Location, new AgentPath(points, 0.5 / aStar.Resolution));
+            locations[agent] = result;
+            return result;
+        }
 
-        private const string AgentPathIssue = "The \"Path Finding\" behaviour: grid, A*, places and paths";
+        /// <summary>
+        /// A random point inside the place that lies in a walkable cell of the navigation grid, or
+        /// the place's centre when none was hit.
+        /// </summary>
+        public Vector3 GetRandomLocation()
+        {
+            for (var i = 0; i < 100; i++)
+            {
+                var point = new Vector2(Util.GetRandomDouble(Bounds.MinX, Bounds.MaxX), Util.GetRandomDouble(Bounds.MinZ, Bounds.MaxZ));
+                if (data.AStar?.ToNode(point)?.IsWalkable(null) ?? true)
+                {
+                    return new Vector3(point.X, intelligentObject.Location.Y, point.Y);
+                }
+            }
+
+            return intelligentObject.Location.ToVector3();
+        }
 
         public bool Equals(IIntelligentObject other) => other != null && other.ObjectName == Name;
 
