@@ -80,7 +80,9 @@ namespace TeltaLix
 
         public void Run()
         {
-            // Stop cancels the token of the latest Run.
+            // A second Run, from a second click while the window is open, ends the listeners of the
+            // first; Stop cancels the token of the latest Run.
+            tokenSource?.Cancel();
             tokenSource = new CancellationTokenSource();
 
             ListenForModelChangesAsync(tokenSource.Token);

@@ -27,7 +27,7 @@ internal static class Program
         foreach (var addIn in addIns)
         {
             var gui = addIn as IDesignAddInGuiDetails;
-            Console.WriteLine($"add-in {gui?.TabName} / {gui?.GroupName} / {addIn.Name}");
+            Console.WriteLine($"add-in {gui?.TabName} / {gui?.GroupName} / {addIn.Name} ({addIn.Icon?.Width}x{addIn.Icon?.Height} icon)");
         }
 
         for (var i = 1; i < args.Length - 1; i++)

@@ -18,6 +18,8 @@ namespace HostStandIn
         {
             Project = project;
             AddInAssembly = addInAssembly;
+            Behaviors = PlugIns.Find<ITravelSteeringBehaviorDefinition>(addInAssembly);
+            StepDefinitions = PlugIns.Find<IStepDefinition>(addInAssembly);
             ActiveModel = project.Models.FirstOrDefault();
         }
 
@@ -31,6 +33,11 @@ namespace HostStandIn
         }
 
         public Assembly AddInAssembly { get; }
+
+        /// <summary>The plug-in's definitions, made once when the plug-in is loaded.</summary>
+        public List<ITravelSteeringBehaviorDefinition> Behaviors { get; }
+
+        public List<IStepDefinition> StepDefinitions { get; }
 
         public Project Project { get; }
 

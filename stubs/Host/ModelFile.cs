@@ -1,6 +1,7 @@
 // Stand-in for the simulation host: the plain JSON model file it reads (format in the README).
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace HostStandIn
@@ -17,6 +18,7 @@ namespace HostStandIn
         public double RunLength { get; set; } = 1;
         public int Seed { get; set; } = 1;
         public DateTime RunStart { get; set; } = new DateTime(2020, 1, 1);
+        [JsonProperty(ItemConverterType = typeof(LinesConverter))]
         public Dictionary<string, string> Properties { get; set; } = new Dictionary<string, string>();
         public Dictionary<string, JToken> States { get; set; } = new Dictionary<string, JToken>();
         public List<string> Events { get; set; } = new List<string>();
@@ -40,6 +42,7 @@ namespace HostStandIn
         public double[] Location { get; set; } = { 0, 0, 0 };
         /// <summary>Length (along X), width (along Z), height.</summary>
         public double[] Size { get; set; } = { 1, 1, 1 };
+        [JsonProperty(ItemConverterType = typeof(LinesConverter))]
         public Dictionary<string, string> Properties { get; set; } = new Dictionary<string, string>();
     }
 
@@ -55,6 +58,7 @@ namespace HostStandIn
         public double[] Direction { get; set; } = { 1, 0, 0 };
         /// <summary>Desired speed in metres per hour.</summary>
         public double Speed { get; set; } = 3600;
+        [JsonProperty(ItemConverterType = typeof(LinesConverter))]
         public Dictionary<string, string> Properties { get; set; } = new Dictionary<string, string>();
         public Dictionary<string, JToken> States { get; set; } = new Dictionary<string, JToken>();
     }
@@ -66,5 +70,19 @@ namespace HostStandIn
         public double Time { get; set; }
         /// <summary>The object or entity the process runs for.</summary>
         public string Object { get; set; }
+    }
+
+    /// <summary>
+    /// A property value is a text, or an array of lines that are joined into one text.
+    /// </summary>
+    public class LinesConverter : JsonConverter<string>
+    {
+        public override string ReadJson(JsonReader reader, Type objectType, string existingValue, bool hasExistingValue, JsonSerializer serializer)
+        {
+            var token = JToken.Load(reader);
+            return token.Type == JTokenType.Array ? string.Join("\n", token.Values<string>()) : (string)token;
+        }
+
+        public override void WriteJson(JsonWriter writer, string value, JsonSerializer serializer) => writer.WriteValue(value);
     }
 }

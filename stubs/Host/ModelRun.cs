@@ -23,8 +23,6 @@ namespace HostStandIn
             File = model.File;
             RunStartTime = File.RunStart;
             Random = new HostRandom(File.Seed);
-            Behaviors = PlugIns.Find<ITravelSteeringBehaviorDefinition>(design.AddInAssembly);
-            StepDefinitions = PlugIns.Find<IStepDefinition>(design.AddInAssembly);
 
             ModelObject = new RuntimeObject(this, model.Name, new FacilityLocation(), null, new PropertyReaders(this, new PropertyDefinition[0], File.Properties), File.States, File.Events);
             Objects = model.Objects.Select(x => new RuntimeObject(this, x.ObjectName, x.Location, ModelObject, new PropertyReaders(this, new PropertyDefinition[0], File.Objects.Single(o => o.Name == x.ObjectName).Properties), new Dictionary<string, Newtonsoft.Json.Linq.JToken>(), new string[0])).ToList();
@@ -55,9 +53,9 @@ namespace HostStandIn
 
         public List<Entity> Entities { get; } = new List<Entity>();
 
-        public List<ITravelSteeringBehaviorDefinition> Behaviors { get; }
+        public List<ITravelSteeringBehaviorDefinition> Behaviors => design.Behaviors;
 
-        public List<IStepDefinition> StepDefinitions { get; }
+        public List<IStepDefinition> StepDefinitions => design.StepDefinitions;
 
         public GlobalDataStore ModelGlobalData { get; } = new GlobalDataStore();
 

@@ -175,7 +175,8 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
                     //Update states in case of history state
                     if (machine.State is IHistoryState)
                     {
-                        var lastHistoryTransition = machine.PermittedTriggers.Single();
+                        // The history state's own switch comes before the triggers of its super states.
+                        var lastHistoryTransition = machine.PermittedTriggers.First();
 
                         machine.Fire(lastHistoryTransition);
                         return;
@@ -326,8 +327,9 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
                                 if (transition.InternalTransition)
                                 {
                                     // An internal transition keeps the state and runs no entry or
-                                    // exit actions; re-entry runs both.
-                                    stateConfiguration.InternalTransitionIf(transition, _ => guard(), () => { });
+                                    // exit actions, only its own (Stateless does not report it as
+                                    // transitioned); re-entry runs both.
+                                    stateConfiguration.InternalTransitionIf(transition, _ => guard(), () => transitionRuntime.ExecuteAction());
                                 }
                                 else
                                 {
@@ -485,7 +487,8 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
             {
                 foreach (var transition in this.GetCurrentTriggers())
                 {
-                    transition.GetRuntime(this.agent).Schedule(this.codeProvider, this.agentTypeBase);
+                    // A history state's switch has no runtime and is never timed.
+                    transition.GetRuntime(this.agent)?.Schedule(this.codeProvider, this.agentTypeBase);
                 }
             }
 
