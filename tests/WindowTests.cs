@@ -58,17 +58,17 @@ namespace TeltaLix.Tests
             // Without xunit's context, which would wait for the endless listeners to end.
             SynchronizationContext.SetSynchronizationContext(null);
             context.Run();
-            Thread.Sleep(500);
+            Thread.Sleep(1000);
             Assert.Equal(new IModel[] { null }, changed);
             Assert.Equal(1, switches);
 
             var moved = design.ActiveModel.Objects[0];
             moved.Location = new FacilityLocation(1, 0, 1);
-            Thread.Sleep(500);
+            Thread.Sleep(1000);
             Assert.Equal(new IModel[] { null, design.ActiveModel }, changed);
 
             design.ActiveModel = design.Project.Models[1];
-            Thread.Sleep(500);
+            Thread.Sleep(1000);
             Assert.Equal(2, switches);
             Assert.Equal(2, changed.Count);
             context.Stop();

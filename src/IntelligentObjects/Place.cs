@@ -16,7 +16,6 @@ namespace TeltaLix.IntelligentObjects
     /// </summary>
     public class Place
     {
-        private readonly IExecutionContext executionContext;
         private readonly GlobalDataBase data;
         private readonly IIntelligentObject intelligentObject;
         private readonly List<AgentBase> agents = new List<AgentBase>();
@@ -25,7 +24,6 @@ namespace TeltaLix.IntelligentObjects
 
         public Place(IExecutionContext executionContext, IIntelligentObject intelligentObject, GlobalDataBase data)
         {
-            this.executionContext = executionContext;
             this.intelligentObject = intelligentObject;
             this.data = data;
             var location = intelligentObject.Location;
