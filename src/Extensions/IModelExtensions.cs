@@ -23,8 +23,7 @@ namespace TeltaLix.Extensions
         /// </summary>
         public static string ReadProperty(this IModel io, string propertyName)
         {
-            var property = io.Properties.FirstOrDefault(x => x.Name == propertyName);
-            return property != null ? property.Value : null;
+            return io.Properties.ReadProperty(propertyName);
         }
     }
 }

@@ -127,6 +127,7 @@ namespace HostStandIn
     {
         public FacilityObject(ObjectFile file)
         {
+            File = file;
             ObjectName = file.Name;
             TypeName = file.Type;
             Location = new FacilityLocation(file.Location[0], file.Location[1], file.Location[2]);
@@ -134,6 +135,7 @@ namespace HostStandIn
             Properties = new PropertyList(file.Properties);
         }
 
+        public ObjectFile File { get; }
         public string ObjectName { get; }
         public string TypeName { get; }
         public FacilityLocation Location { get; set; }

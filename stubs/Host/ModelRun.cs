@@ -25,7 +25,7 @@ namespace HostStandIn
             Random = new HostRandom(File.Seed);
 
             ModelObject = new RuntimeObject(this, model.Name, new FacilityLocation(), null, new PropertyReaders(this, new PropertyDefinition[0], File.Properties), File.States, File.Events);
-            Objects = model.Objects.Select(x => new RuntimeObject(this, x.ObjectName, x.Location, ModelObject, new PropertyReaders(this, new PropertyDefinition[0], File.Objects.Single(o => o.Name == x.ObjectName).Properties), new Dictionary<string, Newtonsoft.Json.Linq.JToken>(), new string[0])).ToList();
+            Objects = model.Objects.Select(x => new RuntimeObject(this, x.ObjectName, x.Location, ModelObject, new PropertyReaders(this, new PropertyDefinition[0], x.File.Properties), new Dictionary<string, Newtonsoft.Json.Linq.JToken>(), new string[0])).ToList();
             foreach (var group in File.Entities.GroupBy(x => x.Type))
             {
                 var number = 0;
