@@ -51,37 +51,27 @@ namespace TeltaLix.Tests
         /// </summary>
         private static DesignContext ChartModel(string items, StringWriter log)
         {
-            var model = new
+            var model = new ModelFile
             {
-                Models = new[]
+                Name = "Chart",
+                RunLength = 0.01,
+                States = { ["A"] = 0, ["B"] = 0, ["C"] = 0 },
+                Objects =
                 {
-                    new
+                    new ObjectFile
                     {
-                        Name = "Chart", RunLength = 0.01,
-                        States = new { A = 0, B = 0, C = 0 },
-                        Objects = new[]
-                        {
-                            new
-                            {
-                                Name = "Bot", Type = "AgentBase",
-                                Properties = new Dictionary { StateChart = "<Diagram>" + items + "</Diagram>", AgentTypeStateChartProperties = "{ \"Id\": \"" + Guid.NewGuid() + "\" }" }
-                            }
-                        },
-                        Entities = new[] { new { Type = "Bot", Behavior = "Agent" } }
+                        Name = "Bot",
+                        Type = "AgentBase",
+                        Properties = { ["StateChart"] = "<Diagram>" + items + "</Diagram>", ["AgentTypeStateChartProperties"] = "{ \"Id\": \"" + Guid.NewGuid() + "\" }" }
                     }
-                }
+                },
+                Entities = { new EntityFile { Type = "Bot", Behavior = "Agent" } }
             };
             var file = Path.GetTempFileName();
-            File.WriteAllText(file, JsonConvert.SerializeObject(model));
+            File.WriteAllText(file, JsonConvert.SerializeObject(new ProjectFile { Models = { model } }));
             var design = DesignContext.Load(file, typeof(AgentLibraryAddIn).Assembly);
             design.Log = log;
             return design;
-        }
-
-        private class Dictionary
-        {
-            public string StateChart { get; set; }
-            public string AgentTypeStateChartProperties { get; set; }
         }
 
         [Fact]

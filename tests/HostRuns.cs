@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TeltaLix.IntelligentObjects;
+using TeltaLix.Types;
 using HostStandIn;
 
 namespace TeltaLix.Tests
@@ -11,6 +13,13 @@ namespace TeltaLix.Tests
     /// </summary>
     public static class HostRuns
     {
+        /// <summary>
+        /// The position of a "move" or "finished" line of the host's trace.
+        /// </summary>
+        public static Vector2 Position(string[] line) => new Vector2(
+            double.Parse(line[3].Substring(2), CultureInfo.InvariantCulture),
+            double.Parse(line[4].Substring(2), CultureInfo.InvariantCulture));
+
         public static string ExamplePath(string exampleFile)
         {
             var directory = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
@@ -57,8 +66,15 @@ namespace TeltaLix.Tests
         /// </summary>
         public static string Start(string exampleFile, string arguments)
         {
-            var baseDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
-            var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(baseDirectory, "HostRun.exe")}\" \"{ExamplePath(exampleFile)}\" {arguments}")
+            return Mono(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "HostRun.exe"), $"\"{ExamplePath(exampleFile)}\" {arguments}");
+        }
+
+        /// <summary>
+        /// Runs a program under Mono and returns what it printed.
+        /// </summary>
+        public static string Mono(string program, string arguments)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{program}\" {arguments}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using HostStandIn;
 using SimioAPI;
@@ -14,10 +13,6 @@ namespace TeltaLix.Tests
 {
     public class PathFindingTests
     {
-        private static Vector2 Position(string[] line) => new Vector2(
-            double.Parse(line[3].Substring(2), CultureInfo.InvariantCulture),
-            double.Parse(line[4].Substring(2), CultureInfo.InvariantCulture));
-
         [Fact]
         public void PeopleWalkBetweenTheRoomsThroughTheDoorAndLeaveThroughTheSink()
         {
@@ -31,14 +26,14 @@ namespace TeltaLix.Tests
             foreach (var person in people)
             {
                 // The first move is the jump to a random spot of the person's initial place.
-                var points = person.Select(Position).Skip(1).ToList();
+                var points = person.Select(HostRuns.Position).Skip(1).ToList();
                 var steps = points.Zip(points.Skip(1), (a, b) => new LineSegment(a, b, 0)).Where(x => x.Length() > 0);
                 Assert.DoesNotContain(steps, step => walls.Any(wall => wall.TryIntersect2(step, true)));
                 Assert.Contains(points, x => x.X > 10);
 
                 var end = person.Last();
                 Assert.Equal("finished", end[1]);
-                Assert.InRange(Position(end).Distance(new Vector2(18.5, 8.5)), 0, 1.5);
+                Assert.InRange(HostRuns.Position(end).Distance(new Vector2(18.5, 8.5)), 0, 1.5);
             }
         }
 

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -15,19 +14,17 @@ namespace TeltaLix.Tests
             Assert.Contains("1.0000 end Pong", output);
             var moves = output.Split('\n').Where(x => x.Contains(" move ")).Select(x => x.Split(' ')).ToList();
             Assert.DoesNotContain(" error ", output);
-            Assert.All(moves, x =>
+            Assert.All(moves.Select(HostRuns.Position), x =>
             {
-                var px = double.Parse(x[3].Substring(2), CultureInfo.InvariantCulture);
-                var pz = double.Parse(x[4].Substring(2), CultureInfo.InvariantCulture);
-                Assert.InRange(px, 0, 20);
-                Assert.InRange(pz, 0, 10);
+                Assert.InRange(x.X, 0, 20);
+                Assert.InRange(x.Y, 0, 10);
             });
 
             // A ball that keeps its direction moves on a straight line; a bounce turns it.
             foreach (var ball in moves.GroupBy(x => x[2]))
             {
-                var points = ball.Select(x => (X: double.Parse(x[3].Substring(2), CultureInfo.InvariantCulture), Z: double.Parse(x[4].Substring(2), CultureInfo.InvariantCulture))).ToList();
-                var turns = points.Skip(2).Select((p, i) => (points[i + 1].X - points[i].X) * (p.Z - points[i + 1].Z) - (points[i + 1].Z - points[i].Z) * (p.X - points[i + 1].X)).Count(x => System.Math.Abs(x) > 1e-3);
+                var points = ball.Select(HostRuns.Position).ToList();
+                var turns = points.Skip(2).Select((p, i) => (points[i + 1].X - points[i].X) * (p.Y - points[i + 1].Y) - (points[i + 1].Y - points[i].Y) * (p.X - points[i + 1].X)).Count(x => System.Math.Abs(x) > 1e-3);
                 Assert.InRange(turns, 10, points.Count);
             }
         }

@@ -17,11 +17,7 @@ namespace TeltaLix.Tests
         private static string Drive(string modelFile)
         {
             var driver = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "WindowDriver", "bin", "Debug", "net48", "WindowDriver.exe");
-            var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{driver}\" \"{modelFile}\"") { UseShellExecute = false, RedirectStandardOutput = true };
-            using (var process = System.Diagnostics.Process.Start(start))
-            {
-                return process.StandardOutput.ReadToEnd();
-            }
+            return HostRuns.Mono(driver, $"\"{modelFile}\"");
         }
 
         [Fact]
