@@ -37,7 +37,7 @@ namespace TeltaLix
                 form.WindowState = FormWindowState.Normal;
 
                 // Hiding the window cancelled the listeners, so they are restarted here before it
-                // is shown again.
+                // is shown again; Run also ends those still running for a window left open.
                 Context.Run();
 
                 form.Show();

@@ -91,8 +91,8 @@ namespace TeltaLix
 
         public void Stop()
         {
-            // Cancellation is seen only between polls; a poll already waiting keeps going until it
-            // finds a change.
+            // A poll already waiting sees the cancellation at its next 100 ms check and ends
+            // without reporting.
             tokenSource.Cancel();
         }
 
@@ -100,7 +100,7 @@ namespace TeltaLix
         {
             while (!token.IsCancellationRequested)
             {
-                var res = await CheckForActiveModelChangeAsync();
+                var res = await CheckForActiveModelChangeAsync(token);
                 if (res)
                 {
                     OnActiveModelChanged();
@@ -115,13 +115,14 @@ namespace TeltaLix
 
         /// <summary>
         /// Polls every 100 ms on a long-running thread until ActiveModel differs from the last one
-        /// seen, then records it; it only ever completes with true.
+        /// seen, then records it and completes with true; it completes with false once the token
+        /// is cancelled.
         /// </summary>
-        private Task<bool> CheckForActiveModelChangeAsync()
+        private Task<bool> CheckForActiveModelChangeAsync(CancellationToken token)
         {
             var task = Task.Factory.StartNew(() =>
             {
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     if (activeModel != DesignContext.ActiveModel)
                     {
@@ -131,6 +132,8 @@ namespace TeltaLix
 
                     Thread.Sleep(TimeSpan.FromMilliseconds(100));
                 }
+
+                return false;
             }, TaskCreationOptions.LongRunning);
             return task;
         }
@@ -153,7 +156,7 @@ namespace TeltaLix
                     OnModelChanged(null);
                 }
 
-                var res = await CheckForModelChangesAsync(init);
+                var res = await CheckForModelChangesAsync(init, token);
 
                 // A change found after cancellation is dropped, so no events follow Stop.
                 if (res.Item1 && !token.IsCancellationRequested)
@@ -171,13 +174,13 @@ namespace TeltaLix
         /// <summary>
         /// With init, one pass snapshots every model and returns (false, null). Otherwise it polls
         /// every 100 ms and returns the first changed model; models after it are checked on the
-        /// next call.
+        /// next call. Once the token is cancelled it returns (false, null).
         /// </summary>
-        private Task<Tuple<bool, IModel>> CheckForModelChangesAsync(bool init)
+        private Task<Tuple<bool, IModel>> CheckForModelChangesAsync(bool init, CancellationToken token)
         {
             var task = Task.Factory.StartNew(() =>
             {
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     var models = (IModels)DesignContext.ActiveProject;
 
@@ -202,6 +205,8 @@ namespace TeltaLix
 
                     Thread.Sleep(TimeSpan.FromMilliseconds(100));
                 }
+
+                return new Tuple<bool, IModel>(false, null);
             }, TaskCreationOptions.LongRunning);
             return task;
         }
@@ -255,12 +260,16 @@ namespace TeltaLix
 
             var serializeObject = JsonConvert.SerializeObject(model, settings);
             // A model not seen before counts as changed. The snapshot is stored either way, so
-            // each change is reported once.
-            var changes = !lastModels.ContainsKey(model) || !string.Equals(lastModels[model], serializeObject);
+            // each change is reported once. The lock keeps a poller that is still ending from
+            // racing the one a new Run started.
+            lock (lastModels)
+            {
+                var changes = !lastModels.ContainsKey(model) || !string.Equals(lastModels[model], serializeObject);
 
-            lastModels[model] = serializeObject;
+                lastModels[model] = serializeObject;
 
-            return changes;
+                return changes;
+            }
         }
 
         private class ModelSurrogate

@@ -32,11 +32,11 @@ namespace TeltaLix.Tests
         /// <summary>
         /// Runs a one-agent chart: entry point to state A, then the given transitions and states.
         /// </summary>
-        private static string RunChart(string items, out ModelStateMachine machine)
+        private static string RunChart(string items, out ModelStateMachine machine, string agentType = "Bot")
         {
             var log = new StringWriter();
             items = "<Item Type='EntryPointShape' Id='#EP' /><Item Type='DiagramConnector' Begin='#EP' End='#A' />" + items;
-            var design = ChartModel(Regex.Replace(items, "#(\\w+)", x => new Guid(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(x.Value))).ToString()), log);
+            var design = ChartModel(Regex.Replace(items, "#(\\w+)", x => new Guid(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(x.Value))).ToString()), log, agentType);
             machine = Build(design);
             design.Run();
             return log.ToString();
@@ -46,26 +46,26 @@ namespace TeltaLix.Tests
             $"<Item Type='StateShape' Id='#{name}' Name='{name}' EntryAction='SetStateValue(\"{name}\", GetStateValue&lt;double&gt;(\"{name}\") + 1);' />";
 
         /// <summary>
-        /// A model with one agent "Bot" whose chart holds the given items; its states A, B, C are
-        /// counted in model states of the same names.
+        /// A model with one agent of the given type whose chart holds the given items; its states A,
+        /// B, C, D are counted in model states of the same names, beside a boolean state Flag.
         /// </summary>
-        private static DesignContext ChartModel(string items, StringWriter log)
+        private static DesignContext ChartModel(string items, StringWriter log, string agentType)
         {
             var model = new ModelFile
             {
                 Name = "Chart",
                 RunLength = 0.01,
-                States = { ["A"] = 0, ["B"] = 0, ["C"] = 0 },
+                States = { ["A"] = 0, ["B"] = 0, ["C"] = 0, ["D"] = 0, ["Flag"] = false },
                 Objects =
                 {
                     new ObjectFile
                     {
-                        Name = "Bot",
+                        Name = agentType,
                         Type = "AgentBase",
                         Properties = { ["StateChart"] = "<Diagram>" + items + "</Diagram>", ["AgentTypeStateChartProperties"] = "{ \"Id\": \"" + Guid.NewGuid() + "\" }" }
                     }
                 },
-                Entities = { new EntityFile { Type = "Bot", Behavior = "Agent" } }
+                Entities = { new EntityFile { Type = agentType, Behavior = "Agent" } }
             };
             var file = Path.GetTempFileName();
             File.WriteAllText(file, JsonConvert.SerializeObject(new ProjectFile { Models = { model } }));
@@ -132,6 +132,37 @@ namespace TeltaLix.Tests
 
             // "go" comes before any int and is lost; 5 leads to B, "stop" is not "go", "go" leads to C, "y" does not start with x, "xy" does.
             Assert.Equal(new[] { "A = 1", "B = 1", "C = 1", "A = 2" }, log.Split('\n').Where(x => x.Contains(" state ")).Select(x => x.Substring(x.IndexOf("Chart.") + 6)));
+        }
+
+        [Fact]
+        public void AnAgentTypeWhoseNameStartsInLowerCaseRunsItsChart()
+        {
+            var log = RunChart(State("A"), out _, "bot");
+
+            Assert.Contains("state Chart.A = 1", log);
+        }
+
+        [Fact]
+        public void ABooleanStateReadsItsCurrentValue()
+        {
+            var log = RunChart("<Item Type='StateShape' Id='#A' Name='A' EntryAction='SetStateValue(\"Flag\", true); SetStateValue(\"A\", GetStateValue&lt;bool&gt;(\"Flag\") ? 1 : 0);' />", out _);
+
+            Assert.Contains("state Chart.A = 1", log);
+        }
+
+        [Fact]
+        public void DeepHistoryBesideTheLeavesReturnsToTheLastOne()
+        {
+            var log = RunChart(
+                State("A") + State("D")
+                + "<Item Type='CompositeStateShape' Id='#K'><Item Type='EntryPointShape' Id='#KE' /><Item Type='DiagramConnector' Begin='#KE' End='#B' />"
+                + State("B") + State("C") + "<Item Type='HistoryStateShape' Id='#H' IsDeep='true' /></Item>"
+                + "<Item Type='TransitionConnector' Id='#T1' Begin='#A' End='#K' TransitionType='Timeout' Timeout='0' />"
+                + "<Item Type='TransitionConnector' Id='#T2' Begin='#B' End='#C' TransitionType='Timeout' Timeout='0' />"
+                + "<Item Type='TransitionConnector' Id='#T3' Begin='#C' End='#D' TransitionType='Timeout' Timeout='0.1' TimeoutUnit='Minutes' />"
+                + "<Item Type='TransitionConnector' Id='#T4' Begin='#D' End='#H' TransitionType='Timeout' Timeout='0.1' TimeoutUnit='Minutes' />",
+                out _);
+            Assert.Equal(new[] { "A = 1", "B = 1", "C = 1", "D = 1", "C = 2" }, log.Split('\n').Where(x => x.Contains(" state ")).Take(5).Select(x => x.Substring(x.IndexOf("Chart.") + 6)));
         }
 
         [Fact]

@@ -6,12 +6,12 @@ namespace TeltaLix.Tests
     public class StepTests
     {
         [Fact]
-        public void FireSpreadingLeavesThroughTheAlternateExit()
+        public void FireSpreadingLeavesThroughItsOnlyExit()
         {
             var log = new StringWriter();
             HostRuns.Load("firespreading.json", log).Run();
 
-            Assert.Contains("0.2500 step FireSpreading Fire1 -> AlternateExit", log.ToString());
+            Assert.Contains("0.2500 step FireSpreading Fire1 -> FirstExit", log.ToString());
         }
     }
 }

@@ -25,7 +25,7 @@ namespace TeltaLix.Tests
         {
             var output = Drive(HostRuns.ExamplePath("agents.json"));
 
-            Assert.Contains("windows 1\nagent types Walker\nhidden True, changes 0\nshown True, changes 1\n", output);
+            Assert.Contains("windows 1\nagent types Walker\nhidden True, changes 0\nshown True, changes 2\n", output);
             Assert.Contains("state Agents.Started = 2", output);
             Assert.Contains("finished Walker.2", output);
             Assert.DoesNotContain(" error ", output);

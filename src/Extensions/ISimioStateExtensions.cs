@@ -53,8 +53,8 @@ namespace TeltaLix.Extensions {
                     // Null when the property is absent or its value is not an IIntelligentObject.
                     return value as IIntelligentObject;
                 } else if (initialValue is bool) {
-                    // Is just a boolean value
-                    return initialValue;
+                    // A boolean state: its current value is stored as 1 or 0
+                    return ((IRealState)state).Value != 0;
                 } else if (initialValueType?.FullName == "System.Double") {
                     // Value is double
                     return ((IRealState)state).Value;

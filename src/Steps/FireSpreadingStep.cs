@@ -14,7 +14,7 @@ namespace TeltaLix.Steps
         }
 
         /// <summary>
-        /// Always leaves through the alternate exit; the interface lookup on the host does not
+        /// Always leaves through the step's only exit; the interface lookup on the host does not
         /// affect the result.
         /// </summary>
         public ExitType Execute(IStepExecutionContext context)      
@@ -22,7 +22,7 @@ namespace TeltaLix.Steps
             IElementData host = context.AssociatedObject;
             var interfaces = host.GetType().GetInterfaces();
 
-            return ExitType.AlternateExit;
+            return ExitType.FirstExit;
         }
     }
 }

@@ -41,12 +41,15 @@ namespace HostStandIn
         public IEvents Events { get; }
 
         /// <summary>
-        /// A number gives a real state, a text a string state, {"DateTime": "..."} a date-time state.
+        /// A number gives a real state, true or false a boolean real state, a text a string state,
+        /// {"DateTime": "..."} a date-time state.
         /// </summary>
         private IState CreateState(string name, JToken value)
         {
             switch (value.Type)
             {
+                case JTokenType.Boolean:
+                    return new RealState(this, name, (double)value, (bool)value);
                 case JTokenType.String:
                     return new StringState(this, name, (string)value);
                 case JTokenType.Object:
@@ -111,16 +114,20 @@ namespace HostStandIn
         // The add-in reads a real state's initial value through these two fields by reflection.
         private readonly InitialValue cd73d719f58c8196a32e78890d2d21de8;
 
-        public RealState(RuntimeObject owner, string name, double value) : base(owner, name, value)
+        /// <summary>
+        /// The initial value's type tells the add-in what the state holds: a double, or a bool for a
+        /// boolean state.
+        /// </summary>
+        public RealState(RuntimeObject owner, string name, double value, object initialValue = null) : base(owner, name, value)
         {
-            cd73d719f58c8196a32e78890d2d21de8 = new InitialValue(value);
+            cd73d719f58c8196a32e78890d2d21de8 = new InitialValue(initialValue ?? value);
         }
 
         private class InitialValue
         {
             private readonly object c1060b4a0a1e119a8d7d868b76fd4b328;
 
-            public InitialValue(double value)
+            public InitialValue(object value)
             {
                 c1060b4a0a1e119a8d7d868b76fd4b328 = value;
             }

@@ -10,7 +10,8 @@ using TeltaLix.UI;
 
 /// <summary>
 /// WindowDriver MODEL.json: executes the agent library add-in twice, hides its window and executes it
-/// again while the model changes, then clicks Start; prints what the window and the run show.
+/// again while the model changes (once while hidden, once after), then clicks Start; prints what the
+/// window and the run show.
 /// </summary>
 internal static class Program
 {
@@ -28,9 +29,11 @@ internal static class Program
         var changes = 0;
         AgentLibraryAddIn.Context.ModelChanged += (sender, e) => changes++;
         form.Close();
+        Pump();
         Move(design);
         Console.WriteLine($"hidden {!form.Visible}, changes {changes}");
         addIn.Execute(design);
+        Pump();
         Move(design);
         Console.WriteLine($"shown {form.Visible}, changes {changes}");
 
@@ -49,6 +52,14 @@ internal static class Program
     {
         var moved = design.ActiveModel.Objects[0];
         moved.Location = new FacilityLocation(moved.Location.X + 1, moved.Location.Y, moved.Location.Z);
+        Pump();
+    }
+
+    /// <summary>
+    /// Runs the message loop for a second.
+    /// </summary>
+    private static void Pump()
+    {
         var watch = Stopwatch.StartNew();
         while (watch.ElapsedMilliseconds < 1000)
         {

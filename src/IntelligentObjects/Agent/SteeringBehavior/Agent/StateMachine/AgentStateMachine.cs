@@ -187,10 +187,13 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
 
                     if (subState != null)
                     {
-                        // Shallow history at the direct parent remembers the leaf that was
-                        // entered.
+                        // Shallow and deep history at the direct parent remember the leaf that
+                        // was entered.
                         foreach (var historyShape in subState.SubStates.OfType<IHistoryState>())
+                        {
                             historyShape.MostRecentlyVisitedState = machine.State;
+                            historyShape.MostRecentlyDeepVisitedState = machine.State;
+                        }
 
                         ICompositeState lastSubState = subState;
 

@@ -118,9 +118,8 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine 
                 throw new ApplicationException("You have to call Build() first.");
             }
 
-            // The class name comes from agentType.Name, not from the sanitised
-            // AgentTypeClass.Name. A name changed by GenerateClassName will not be found here.
-            var className = agentType.Name;
+            // The class name is sanitised as AgentTypeClass does when it writes the class.
+            var className = AgentTypeClass.GenerateClassName(agentType.Name);
             return (AgentTypeBase)asmHelper.CreateObject($"{AgentTypeClass.GetNamespace()}.{className}Type", agentType, agent);
         }
 
@@ -506,7 +505,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine 
 ");
             }
 
-            private static string GenerateClassName(string value) {
+            internal static string GenerateClassName(string value) {
                 // An empty id throws here because First() has no element.
                 var name = value.First().ToString().ToUpper() + (value.Length > 1 ? value.Substring(1) : "");
                 name = name.Replace(" ", string.Empty);

@@ -123,6 +123,8 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
         /// </summary>
         private void LoadElements()
         {
+            // A rebuild releases the machines of the previous build first.
+            agentStateMachines?.ForEach(x => x.Dispose());
             agentStateMachines = new List<AgentStateMachine>();
             var agTypes = model.Facility.IntelligentObjects
                 .Where(x => x.IsAgent())
