@@ -38,6 +38,8 @@ namespace TeltaLix.Tests
             Assert.True(diagonal.Contains(new Vector3(4, 0, 4)));
             Assert.False(diagonal.Contains(new Vector3(2, 0, 3)));
             Assert.False(diagonal.Contains(new Vector3(5, 0, 5)));
+            Assert.True(Segment(0, 0, 4, 0).Contains(new Vector3(2, 0, 0)));
+            Assert.True(Segment(1, 3, 1, 0).Contains(new Vector3(1, 0, 2)));
         }
 
         [Fact]

@@ -69,8 +69,10 @@ namespace TeltaLix.Tests
             HostRuns.Run(HostRuns.ExamplePath("pathfinding.json"), 1);
             var aStar = AgentLibraryAddIn.Context.ExecutionContext.GlobalData.AStar;
 
-            Assert.Equal(40, aStar.Width);
-            Assert.Equal(20, aStar.Height);
+            Assert.Equal(41, aStar.Width);
+            Assert.Equal(21, aStar.Height);
+            Assert.True(aStar[0, 4].IsWall);
+            Assert.True(aStar[40, 4].IsWall);
             Assert.True(aStar[20, 4].IsWall);
             Assert.True(aStar[20, 14].IsWall);
             Assert.False(aStar[20, 10].IsWall);
@@ -129,6 +131,26 @@ namespace TeltaLix.Tests
 
             design.ActiveModel.Objects.Single(x => x.ObjectName == "Fire1").Properties.Single(x => x.Name == "Spreading").Value = "0";
             Assert.Equal(0, perception.PerceiveForce(context, near, near, 0.1).Magnitude);
+        }
+
+        [Fact]
+        public void AWallPushesAnAgentAwayWithinATenthOfItsEdge()
+        {
+            HostRuns.Run(HostRuns.ExamplePath("pathfinding.json"), 1);
+            var perception = new WallPerception(AgentLibraryAddIn.Context.ExecutionContext.GlobalData);
+            var target = new Vector2(5, 5);
+
+            // The wall z = 0, an agent of radius 0.1 touching it and 0.05 from it.
+            foreach (var steepness in new[] { 1, 2 })
+            {
+                foreach (var z in new[] { 0.05, 0.1, 0.15 })
+                {
+                    var push = perception.PerceiveForce(null, new Vector2(5, z), target, 0.1, steepness);
+                    Assert.True(push.Y > 0 && !double.IsInfinity(push.Y));
+                }
+            }
+
+            Assert.Equal(0, perception.PerceiveForce(null, new Vector2(5, 0.25), target, 0.1).Magnitude);
         }
 
         private class RunContext : IExecutionContext

@@ -74,6 +74,26 @@ namespace TeltaLix.Tests
         [Theory]
         [InlineData("Place")]
         [InlineData("ComplexGateway")]
+        public void FractionalWeightsWithoutASinkAlwaysDrawAPlace(string kind)
+        {
+            var agent = HostRuns.RunAgents("places.json", 1).Single();
+            var design = (DesignContext)AgentLibraryAddIn.Context.DesignContext;
+            foreach (var first in design.ActiveModel.Objects.Where(x => x.ObjectName.EndsWith("1")))
+            {
+                first.Properties.Single(x => x.Name == "Weight").Value = "1.6";
+            }
+
+            var list = Read(kind, new PongGlobalData());
+            for (var i = 0; i < 60; i++)
+            {
+                Assert.NotNull(list.Choose(agent, Now, false));
+                list.Clear(agent);
+            }
+        }
+
+        [Theory]
+        [InlineData("Place")]
+        [InlineData("ComplexGateway")]
         public void WithoutPlacesAgentsGoToTheSinkOrNowhere(string kind)
         {
             var agent = HostRuns.RunAgents("places.json", 1).Single();

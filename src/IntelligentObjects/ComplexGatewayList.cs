@@ -155,8 +155,8 @@ namespace TeltaLix.IntelligentObjects
 
 				// Example: zone weights 3 and 2 with leave rate 4 give total 9 and a bound of 10;
 				// a draw up to 3 picks the first zone, up to 5 the second, and higher falls to the
-				// exit zone, as long as GetRandomInt returns values below its bound.
-				int randomInt = Utils.Util.GetRandomInt(Convert.ToInt32(total + 1));
+				// exit zone. The bound is truncated, so no draw exceeds the total.
+				int randomInt = Utils.Util.GetRandomInt((int)(total + 1));
 				double value = 0;
 
 				foreach (var complexGateway1 in this)

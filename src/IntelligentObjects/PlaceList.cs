@@ -117,9 +117,8 @@ namespace TeltaLix.IntelligentObjects
                     // agent out of the system.
                     var allDistribution = this.Sum(place => place.GetDistribution(currentDateTime)) + leavingRate;
                     // The draw spans the sum plus one, truncated. For example, weights 2 and 3
-                    // with a leave rate of 1 give Convert.ToInt32(7.0) = 7; a draw above 5 goes to
-                    // the sink.
-                    var rand = Util.GetRandomInt(Convert.ToInt32(allDistribution + 1.0d));
+                    // with a leave rate of 1 give (int)7.0 = 7; a draw above 5 goes to the sink.
+                    var rand = Util.GetRandomInt((int)(allDistribution + 1.0d));
                     var act = 0.0d;
                     foreach (var place in this)
                     {

@@ -141,14 +141,15 @@ namespace TeltaLix.Types
             // length; a zero-length segment divides by zero here.
             recipLen = Math.Abs( (( y1 - py ) * ( x2 - x1 ) - ( x1 - px ) * ( y2 - y1 ) ) / (b * b) );
 
-            // Points on the line count only when they are an end point or lie strictly inside the
-            // bounding box, so a segment parallel to an axis accepts only its end points.
+            // Points on the line count when they are an end point or lie inside the bounding box,
+            // its edges included, so a segment parallel to an axis accepts the points between its
+            // ends.
             if (((recipLen - 0d).IsZero()))
             {
                 if (vector == Start || vector == End)
                     rVal = true;
                 
-                else if (px < GetXmax() && px > GetXmin() && py < GetZmax() && py > GetZmin())
+                else if (px <= GetXmax() && px >= GetXmin() && py <= GetZmax() && py >= GetZmin())
                     rVal = true;
             }
 

@@ -39,7 +39,7 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
             var p1 = propertyDefinitions.AddExpressionProperty("PathFindingResolution", "30") as IExpressionPropertyDefinition;
             if (p1 != null)
             {
-                p1.UnitType = SimioUnitType.VelocityAcceleration;
+                p1.UnitType = SimioUnitType.Length;
                 p1.DefaultUnit.Length = LengthUnit.Meters;
                 p1.Description = "Resolution for the Pathfinding-Algorithm.";
                 p1.Required = true;
@@ -161,9 +161,10 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
             xmax += dx;
             zmax += dz;
 
-            // With a resolution of 1/30, a width of 60 m gives Ceiling(2) = 2 cells along X.
-            int spaceSizeX = (Convert.ToInt32(Math.Ceiling(xmax * resolution)));
-            int spaceSizeZ = (Convert.ToInt32(Math.Ceiling(zmax * resolution)));
+            // With a resolution of 1/30, a width of 60 m gives Ceiling(2) + 1 = 3 cells along X, so
+            // the cells 0 to 2 that points round to all lie in the grid.
+            int spaceSizeX = (Convert.ToInt32(Math.Ceiling(xmax * resolution))) + 1;
+            int spaceSizeZ = (Convert.ToInt32(Math.Ceiling(zmax * resolution))) + 1;
 
             // Built Navigation
             var nodeGrid = new PathNode[spaceSizeX, spaceSizeZ];
@@ -190,9 +191,8 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
                         var vec2 = vec + vector;
                         xa = Convert.ToInt32(vec2.X);
                         za = Convert.ToInt32(vec2.Y);
-                        // Wall cells in row or column 0 are never marked, and points outside the
-                        // grid are dropped.
-                        if (0 < xa && xa < spaceSizeX && 0 < za && za < spaceSizeZ)
+                        // Points outside the grid are dropped.
+                        if (0 <= xa && xa < spaceSizeX && 0 <= za && za < spaceSizeZ)
                             nodeGrid[xa, za] = new PathNode { IsWall = true, X = xa, Y = za };
                     }
                 }

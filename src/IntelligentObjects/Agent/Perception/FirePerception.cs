@@ -28,7 +28,7 @@ namespace TeltaLix.IntelligentObjects.Agent.Perception
             var now = context.CurrentTime();
             var forceAll = new Vector2(0, 0);
 
-            var k = 1;
+            var k = steepness;
             var d_dis = 1;
             foreach (var currentFire in globalData.Fires.Refresh()
                          .Where(x => x.Occurring < now && x.Spreading > 0))

@@ -20,7 +20,7 @@ namespace TeltaLix.IntelligentObjects.Agent.Perception
         public override Vector2 PerceiveForce(IExecutionContext context, Vector2 currentLocation,
             Vector2 target, double radiusAgent, int steepness = 1)
         {
-            // Only walls closer than this get a force; the rest add zero.
+            // Only walls closer than this to the agent's edge get a force; the rest add zero.
             var d_low = 0.1; // crossing segment
 
             // compute distances between agent and this of segmets
@@ -32,7 +32,7 @@ namespace TeltaLix.IntelligentObjects.Agent.Perception
             {
                 var d = currentLocation.Distance(segment);
                 Vector2 force;
-                if (d < d_low)
+                if (d < d_low + radiusAgent)
                 {
                     // compute tag-vector on a segment s.t. distance to target is minimal
                     // derration of distance equation after vector and setting to 0
@@ -52,8 +52,9 @@ namespace TeltaLix.IntelligentObjects.Agent.Perception
                     var tagVector = new Vector2((target.X - param * (B.Y - A.Y)),
                         (target.Y + param * (B.X - A.X)));
                     tagVector = target - tagVector;
-                    // Normal to the wall in the X/Z plane; it is flipped toward the agent's side
-                    // when the target is on that side too.
+                    // Normal to the wall in the X/Z plane; when the target is on the agent's side
+                    // it is made to point away from that side, so the force below, against the
+                    // normal, pushes the agent off the wall.
                     var orthToSegDir = new Vector2(-1 * (segment.End.Z - segment.Start.Z),
                         (segment.End.X - segment.Start.X));
                     if (orthToSegDir.DotProduct(tagVector) > 0 & prevents_collision)
@@ -62,10 +63,11 @@ namespace TeltaLix.IntelligentObjects.Agent.Perception
                             -1 * (segment.End.X - segment.Start.X));
                     }
 
-                    // Wall at distance d: (0.1 + r - d) / (d - r)^steepness. With r = 0.1 the
-                    // divisor goes to zero as d falls to 0.1, so the force grows very large near
-                    // the wall; raising steepness makes it grow faster.
-                    force = orthToSegDir * ((d_low + radiusAgent - d) / Math.Pow(d - radiusAgent, steepness));
+                    // Wall at distance d: (d - 0.1 - r) / (d - r)^steepness, negative, so the
+                    // force points against the normal. The gap d - r is kept from falling below
+                    // 1/1000, so the force grows very large at the wall but stays finite; raising
+                    // steepness makes it grow faster.
+                    force = orthToSegDir * ((d - d_low - radiusAgent) / Math.Pow(Math.Max(d - radiusAgent, 10e-4), steepness));
                 }
                 else
                 {

@@ -403,7 +403,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
             while (CheckWall(this.Agent, next_vec2, ref velocity) == false)
             {
                 vFromWall = wallperception.PerceiveForce(context, current, nextNodeVector, radiusAgent, ++wallSteepness2);
-                v_i_total = driving + vFromWall + vFromAgents + randVect;
+                v_i_total = driving + vFromWall + vFromAgents + (backwardingCounter > 0 ? randVect : new Vector2(0, 0));
                 v_i_end = IntegrateForce(v_i_total);
                 next_vec2 = v_i_des + v_i_end;
             }
@@ -525,10 +525,12 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
             Vector2 nextIntermediateTarget, Vector2 newDirection)
         {
             var backward = true;
-            // A new intermediate target resets the count.
+            // A new intermediate target resets the count, and the distance to it is where the
+            // next comparison starts.
             if (lastNextIntermidiateTarget != nextIntermediateTarget)
             {
                 backwardingCounter = 0;
+                lastDistance = agent.Location.ToVector2().Distance(nextIntermediateTarget);
             }
             else
             {
