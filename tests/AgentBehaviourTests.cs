@@ -151,7 +151,7 @@ namespace TeltaLix.Tests
         }
 
         [Fact]
-        public void DeepHistoryBesideTheLeavesReturnsToTheLastOne()
+        public void ACompositesTimeoutLeavesItAndDeepHistoryBesideTheLeavesReturnsToTheLastOne()
         {
             var log = RunChart(
                 State("A") + State("D")
@@ -159,7 +159,7 @@ namespace TeltaLix.Tests
                 + State("B") + State("C") + "<Item Type='HistoryStateShape' Id='#H' IsDeep='true' /></Item>"
                 + "<Item Type='TransitionConnector' Id='#T1' Begin='#A' End='#K' TransitionType='Timeout' Timeout='0' />"
                 + "<Item Type='TransitionConnector' Id='#T2' Begin='#B' End='#C' TransitionType='Timeout' Timeout='0' />"
-                + "<Item Type='TransitionConnector' Id='#T3' Begin='#C' End='#D' TransitionType='Timeout' Timeout='0.1' TimeoutUnit='Minutes' />"
+                + "<Item Type='TransitionConnector' Id='#T3' Begin='#K' End='#D' TransitionType='Timeout' Timeout='0.1' TimeoutUnit='Minutes' />"
                 + "<Item Type='TransitionConnector' Id='#T4' Begin='#D' End='#H' TransitionType='Timeout' Timeout='0.1' TimeoutUnit='Minutes' />",
                 out _);
             Assert.Equal(new[] { "A = 1", "B = 1", "C = 1", "D = 1", "C = 2" }, log.Split('\n').Where(x => x.Contains(" state ")).Take(5).Select(x => x.Substring(x.IndexOf("Chart.") + 6)));

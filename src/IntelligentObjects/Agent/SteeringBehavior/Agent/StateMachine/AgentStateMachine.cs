@@ -243,7 +243,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
 
                              // Triggers leaving the new state are scheduled on every entry so
                              // timed and rate transitions restart from this moment.
-                             runtime.ScheduleCurrentTriggers();
+                             runtime.ScheduleCurrentTriggers(state);
                          });
                     }
                     else if (state is IEntryExitState)
@@ -254,7 +254,9 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
                         {
                             entryAction();
 
-                            runtime.ScheduleCurrentTriggers();
+                            // The same for a composite state, which is entered only from
+                            // outside, so its own timed and rate transitions count from then.
+                            runtime.ScheduleCurrentTriggers(state);
                         });
 
                         var exitAction = this.codeProvider.GetAction(instance, state, nameof(SimioAgentState.ExitAction));
@@ -469,7 +471,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
                 return this;
             }
 
-            private IEnumerable<ITransition> GetCurrentTriggers()
+            private IEnumerable<ITransition> GetCurrentTriggers(IState state)
             {
                 // The machine description is read once and cached; it is not refreshed if the
                 // configuration changes later.
@@ -478,7 +480,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
                     this.stateMachineInfo = this.machine.GetInfo();
                 }
 
-                StateInfo currentState = this.stateMachineInfo.States.Single((x) => x.UnderlyingState == this.machine.State);
+                StateInfo currentState = this.stateMachineInfo.States.Single((x) => x.UnderlyingState == state);
 
                 foreach (var item in currentState.Transitions)
                 {
@@ -486,9 +488,13 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
                 }
             }
 
-            public void ScheduleCurrentTriggers()
+            /// <summary>
+            /// Schedules the transitions leaving the state just entered, a leaf or a composite state;
+            /// the machine's current state is always a leaf.
+            /// </summary>
+            public void ScheduleCurrentTriggers(IState state)
             {
-                foreach (var transition in this.GetCurrentTriggers())
+                foreach (var transition in this.GetCurrentTriggers(state))
                 {
                     // A history state's switch has no runtime and is never timed.
                     transition.GetRuntime(this.agent)?.Schedule(this.codeProvider, this.agentTypeBase);
