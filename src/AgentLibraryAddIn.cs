@@ -55,10 +55,10 @@ namespace TeltaLix
                     Context = new AgentSimulationContext(context);
                 }
 
-                var form1 = new AgentManagementForm(Context);
+                var newForm = new AgentManagementForm(Context);
 
                 // Hiding the window cancels the model listeners; the next Run starts new ones.
-                form1.VisibleChanged += (sender, args) =>
+                newForm.VisibleChanged += (sender, args) =>
                 {
                     if (((Form)sender).Visible == false)
                     {
@@ -68,7 +68,7 @@ namespace TeltaLix
 
                 Context.Run();
 
-                form1.Show();
+                newForm.Show();
             }
         }
 

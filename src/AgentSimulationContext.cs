@@ -308,13 +308,13 @@ namespace TeltaLix
             {
                 var model = (IModel)value;
 
-                var anonymous = new ModelSurrogate
+                var surrogate = new ModelSurrogate
                 {
                     IntelligentObjectList = ((IIntelligentObjects)value).ToList(),
                     Name = model.Name,
                 };
 
-                serializer.Serialize(writer, anonymous);
+                serializer.Serialize(writer, surrogate);
             }
         }
 
@@ -333,11 +333,11 @@ namespace TeltaLix
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
-                var obj = ((IProperties)value);
+                var properties = (IProperties)value;
                 // State chart entries and StateMachineFunctions are left out, so edits to them
                 // alone raise no ModelChanged.
                 serializer.Serialize(writer,
-                    obj.Where(x =>
+                    properties.Where(x =>
                             x.Name != "StateChart" && x.Name != "AgentTypeStateChartProperties" &&
                             x.Name != "StateMachineFunctions")
                         .ToArray());

@@ -12,22 +12,22 @@ namespace TeltaLix.Tests
         [Fact]
         public void SegmentsCrossAtTheirCommonPoint()
         {
-            Assert.True(Segment(0, 0, 2, 2).TryIntersect2(Segment(0, 2, 2, 0), out var hit));
+            Assert.True(Segment(0, 0, 2, 2).TryIntersect(Segment(0, 2, 2, 0), out var hit));
             Assert.Equal(new Vector3(1, 0, 1), hit);
-            Assert.False(Segment(0, 0, 4, 0).TryIntersect2(Segment(0, 1, 4, 1), true));
+            Assert.False(Segment(0, 0, 4, 0).TryIntersect(Segment(0, 1, 4, 1), true));
         }
 
         [Fact]
         public void TouchingAndCollinearOverlapCountOnlyWithTheOverlapFlag()
         {
             var touching = Segment(2, 0, 2, 2);
-            Assert.False(Segment(0, 0, 2, 0).TryIntersect2(touching));
-            Assert.True(Segment(0, 0, 2, 0).TryIntersect2(touching, true));
+            Assert.False(Segment(0, 0, 2, 0).TryIntersect(touching));
+            Assert.True(Segment(0, 0, 2, 0).TryIntersect(touching, true));
 
             var overlapping = Segment(2, 0, 6, 0);
-            Assert.False(Segment(0, 0, 4, 0).TryIntersect2(overlapping));
-            Assert.True(Segment(0, 0, 4, 0).TryIntersect2(overlapping, true));
-            Assert.False(Segment(0, 0, 4, 0).TryIntersect2(Segment(5, 0, 6, 0), true));
+            Assert.False(Segment(0, 0, 4, 0).TryIntersect(overlapping));
+            Assert.True(Segment(0, 0, 4, 0).TryIntersect(overlapping, true));
+            Assert.False(Segment(0, 0, 4, 0).TryIntersect(Segment(5, 0, 6, 0), true));
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace TeltaLix.Tests
                 // The first move is the jump to a random spot of the person's initial place.
                 var points = person.Select(HostRuns.Position).Skip(1).ToList();
                 var steps = points.Zip(points.Skip(1), (a, b) => new LineSegment(a, b, 0)).Where(x => x.Length() > 0);
-                Assert.DoesNotContain(steps, step => walls.Any(wall => wall.TryIntersect2(step, true)));
+                Assert.DoesNotContain(steps, step => walls.Any(wall => wall.TryIntersect(step, true)));
                 Assert.Contains(points, x => x.X > 10);
 
                 var end = person.Last();

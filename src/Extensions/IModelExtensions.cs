@@ -9,9 +9,9 @@ namespace TeltaLix.Extensions
         /// Sets only the first property with exactly this name; does nothing when no property has
         /// that name.
         /// </summary>
-        public static void WriteProperty(this IModel io, string propertyName, string value)
+        public static void WriteProperty(this IModel model, string propertyName, string value)
         {
-            var property = io.Properties.FirstOrDefault(x => x.Name == propertyName);
+            var property = model.Properties.FirstOrDefault(x => x.Name == propertyName);
             if (property != null)
             {
                 property.Value = value;
@@ -21,9 +21,9 @@ namespace TeltaLix.Extensions
         /// <summary>
         /// Returns null when no property has that name.
         /// </summary>
-        public static string ReadProperty(this IModel io, string propertyName)
+        public static string ReadProperty(this IModel model, string propertyName)
         {
-            return io.Properties.ReadProperty(propertyName);
+            return model.Properties.ReadProperty(propertyName);
         }
     }
 }

@@ -159,14 +159,14 @@ namespace TeltaLix.IntelligentObjects
 				int randomInt = Utils.Util.GetRandomInt((int)(total + 1));
 				double value = 0;
 
-				foreach (var complexGateway1 in this)
+				foreach (var candidate in this)
 				{
-					value += complexGateway1.GetDistribution(currentDateTime);
+					value += candidate.GetDistribution(currentDateTime);
 
 					if (!(randomInt <= value))
 						continue;
 
-					complexGateway = complexGateway1;
+					complexGateway = candidate;
 					break;
 				}
 			}

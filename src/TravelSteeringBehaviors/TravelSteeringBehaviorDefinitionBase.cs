@@ -39,15 +39,15 @@ namespace TeltaLix.TravelSteeringBehaviors
         /// </summary>
         public virtual void DefineSchema(IPropertyDefinitions propertyDefinitions)
         {
-            var p1 = propertyDefinitions.AddExpressionProperty("UpdateTimeInterval", "0.5") as IExpressionPropertyDefinition;
-            if (p1 != null)
+            var propertyDefinition = propertyDefinitions.AddExpressionProperty("UpdateTimeInterval", "0.5") as IExpressionPropertyDefinition;
+            if (propertyDefinition != null)
             {
-                p1.UnitType = SimioUnitType.Time;
-                p1.DefaultUnit.Time = TimeUnit.Seconds;
-                p1.Description = "How often does the direction change.";
-                p1.Required = true;
-                p1.DisplayName = "Update Time Interval";
-                p1.Visible = this.TimeIntervalPropertyVisible;
+                propertyDefinition.UnitType = SimioUnitType.Time;
+                propertyDefinition.DefaultUnit.Time = TimeUnit.Seconds;
+                propertyDefinition.Description = "How often does the direction change.";
+                propertyDefinition.Required = true;
+                propertyDefinition.DisplayName = "Update Time Interval";
+                propertyDefinition.Visible = this.TimeIntervalPropertyVisible;
             }
         }
 

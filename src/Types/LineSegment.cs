@@ -56,7 +56,7 @@ namespace TeltaLix.Types
         /// <param name="other">The target segment to intersect.</param>
         /// <param name="intersectionPoint">The intersection point if one was found.</param>
         /// <param name="considerOverlapAsIntersect">Whether overlapping or touching segments count as intersecting.</param>
-        public bool TryIntersect2( LineSegment other, out Vector3 intersectionPoint, bool considerOverlapAsIntersect = false )
+        public bool TryIntersect( LineSegment other, out Vector3 intersectionPoint, bool considerOverlapAsIntersect = false )
         {
             intersectionPoint = new Vector3();
             Vector3 a = this.Start; //line0
@@ -118,10 +118,10 @@ namespace TeltaLix.Types
             }
         }
 
-        public bool TryIntersect2( LineSegment other,  bool considerOverlapAsIntersect = false )
+        public bool TryIntersect( LineSegment other,  bool considerOverlapAsIntersect = false )
         {
             Vector3 dummy;
-            return TryIntersect2( other, out dummy, considerOverlapAsIntersect );
+            return TryIntersect( other, out dummy, considerOverlapAsIntersect );
         }
 
         public bool Contains(Vector3 vector)

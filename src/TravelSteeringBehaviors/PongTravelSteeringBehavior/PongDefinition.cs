@@ -36,16 +36,16 @@ namespace TeltaLix.TravelSteeringBehaviors.PongTravelSteeringBehavior
         private static PongGlobalData Initialize(ITravelSteeringBehaviorCreationContext executionContext)
         {
 
-            PongGlobalData s = executionContext.GlobalData as PongGlobalData;
-            if (s != null) return s;
+            PongGlobalData globalData = executionContext.GlobalData as PongGlobalData;
+            if (globalData != null) return globalData;
 
-            s = new PongGlobalData
+            globalData = new PongGlobalData
             {
                 Segments = AgentLibraryAddIn.Context.DesignContext.ReadAllSegments()
             };
-            // Save s in the global data so the data can be accessed later
-            executionContext.GlobalData = s;
-            return s;
+            // Save the data in the context so that it can be accessed later
+            executionContext.GlobalData = globalData;
+            return globalData;
         }
     }
 }

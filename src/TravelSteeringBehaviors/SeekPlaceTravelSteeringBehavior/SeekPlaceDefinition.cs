@@ -36,14 +36,14 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
 
             // The value is the number of metres per grid cell; Initialize inverts it into cells
             // per metre.
-            var p1 = propertyDefinitions.AddExpressionProperty("PathFindingResolution", "30") as IExpressionPropertyDefinition;
-            if (p1 != null)
+            var propertyDefinition = propertyDefinitions.AddExpressionProperty("PathFindingResolution", "30") as IExpressionPropertyDefinition;
+            if (propertyDefinition != null)
             {
-                p1.UnitType = SimioUnitType.Length;
-                p1.DefaultUnit.Length = LengthUnit.Meters;
-                p1.Description = "Resolution for the Pathfinding-Algorithm.";
-                p1.Required = true;
-                p1.DisplayName = "Pathfinding Resolution";
+                propertyDefinition.UnitType = SimioUnitType.Length;
+                propertyDefinition.DefaultUnit.Length = LengthUnit.Meters;
+                propertyDefinition.Description = "Resolution for the Pathfinding-Algorithm.";
+                propertyDefinition.Required = true;
+                propertyDefinition.DisplayName = "Pathfinding Resolution";
             }
         }
 
@@ -71,8 +71,8 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
         private static PathFindingGlobalData Initialize(IPropertyReaders properties, ITravelSteeringBehaviorCreationContext executionContext)
         {
 
-            PathFindingGlobalData s = executionContext.GlobalData as PathFindingGlobalData;
-            if (s != null) return s;
+            PathFindingGlobalData globalData = executionContext.GlobalData as PathFindingGlobalData;
+            if (globalData != null) return globalData;
 
 
             double resolution;
@@ -89,7 +89,7 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
             }
             List<LineSegment> segments = AgentLibraryAddIn.Context.DesignContext.ReadAllSegments();
 
-            s = new PathFindingGlobalData
+            globalData = new PathFindingGlobalData
             {
                 PathFindingResolution = resolution,
                 Segments = segments
@@ -97,33 +97,33 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
 
             // Finds the facility object whose name equals the element type name of the referenced
             // Sink; if several match, the last one wins.
-            var prop = executionContext.EntityData.Properties.GetProperty("Sink");
-            var refprop = (IIntelligentObjectReferencePropertyReader)prop;
-            var obj = refprop.GetIntelligentObjectReference(executionContext);
-            var s1 = obj.GetElementTypeName();
+            var sinkProperty = executionContext.EntityData.Properties.GetProperty("Sink");
+            var sinkReference = (IIntelligentObjectReferencePropertyReader)sinkProperty;
+            var sink = sinkReference.GetIntelligentObjectReference(executionContext);
+            var sinkName = sink.GetElementTypeName();
             foreach (var io in AgentLibraryAddIn.Context.DesignContext.ActiveModel.Facility.IntelligentObjects)
             {
-                if (io.ObjectName == s1)
+                if (io.ObjectName == sinkName)
                 {
-                    s.AgentSink = new AgentSink(executionContext, io, s);
+                    globalData.AgentSink = new AgentSink(executionContext, io, globalData);
                 }
             }
 
 
-            var lp = executionContext.EntityData.Properties.GetProperty("MaximumNumberInSystemLimit");
+            var populationLimit = executionContext.EntityData.Properties.GetProperty("MaximumNumberInSystemLimit");
             // Rounds the system limit to an int to use as the population size.
-            s.Population = Convert.ToInt32(lp.GetDoubleValue(executionContext));
+            globalData.Population = Convert.ToInt32(populationLimit.GetDoubleValue(executionContext));
 
 
             // Places for this IntelligentObject
-            s.Places = PlaceList.Read(executionContext, s);
+            globalData.Places = PlaceList.Read(executionContext, globalData);
             // Places and fires are read before the data is cached, so they are already present
             // when later calls reuse it.
-            s.Fires = FireList.Read(executionContext, s);
+            globalData.Fires = FireList.Read(executionContext, globalData);
 
 
-            // Save s in the global data so the data can be accessed later
-            executionContext.GlobalData = s;
+            // Save the data in the context so that it can be accessed later
+            executionContext.GlobalData = globalData;
 
 
             // Determine useful map dimensions (relevant segments)
@@ -145,7 +145,7 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
             }
 
             // Consider Wall Segments
-            foreach (var segment in s.Segments)
+            foreach (var segment in globalData.Segments)
             {
                 xmax = Math.Max(xmax, segment.GetXmax());
                 xmin = Math.Min(xmin, segment.GetXmin());
@@ -170,7 +170,7 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
             var nodeGrid = new PathNode[spaceSizeX, spaceSizeZ];
 
             // Build wall collision
-            foreach (var segment in s.Segments)
+            foreach (var segment in globalData.Segments)
             {
                 Vector2[] vectors =
                     {
@@ -208,9 +208,9 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
             }
 
             // The offset and resolution let A* convert world positions into grid indices.
-            s.AStar = new SpatialAStar<PathNode, Object>(nodeGrid, new Vector2(dx, dz), resolution);
+            globalData.AStar = new SpatialAStar<PathNode, Object>(nodeGrid, new Vector2(dx, dz), resolution);
 
-            return s;
+            return globalData;
         }
     }
 }

@@ -22,7 +22,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
         private double lastDistance = double.MaxValue;
         private bool targetReached;
         private int backwardingCounter;
-        private Vector2 lastNextIntermidiateTarget;
+        private Vector2 lastNextIntermediateTarget;
         /// <summary>
         /// Number of steps without getting closer to the same intermediate target before the agent
         /// pauses and later replans.
@@ -84,7 +84,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
 
             var current = this.Agent.Location.ToVector2();
             var radiusAgent = 0.1;
-            double steepness = 0.1;
+            double radiusOtherAgent = 0.1;
 
             var now = context.CurrentTime();
 
@@ -172,13 +172,13 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
 
                 computeNewPathCounter = false;
                 backwardingCounter = 0;
-                lastNextIntermidiateTarget = new Vector2(0, 0);
+                lastNextIntermediateTarget = new Vector2(0, 0);
             }
 
             // Both lookups must succeed; the second overwrites nextNodeVector with the
             // intermediate target.
             if (!(path.TryGetNextVector2(current, out var nextNodeVector) && path.TryGetNextIntermediateTarget(current,
-                lastNextIntermidiateTarget, out nextNodeVector)))
+                lastNextIntermediateTarget, out nextNodeVector)))
             {
                 // No next node while a nearest node exists means the path is used up: the agent
                 // has arrived.
@@ -212,7 +212,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
 
             // The division by 3600 turns per-hour speeds into per-second ones; TimeInterval is
             // multiplied by 3600 to match.
-            var velo1 = (velocity ?? context.EntityData.Velocity) / 3600;
+            var speed = (velocity ?? context.EntityData.Velocity) / 3600;
             var oriVelocity = ori * context.EntityData.Velocity / 3600;
             var velo_direction = new Vector2(oriVelocity.dX, oriVelocity.dZ);
 
@@ -228,15 +228,15 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
 
             // Driving force is the desired velocity divided by the relaxation time; 0.30 makes the
             // agent reach its speed in about a third of the time unit.
-            var driving = 1 / relaxationTime * (velo1 * direction); // newForce / weight
+            var driving = 1 / relaxationTime * (speed * direction); // newForce / weight
 
 
             var vFromWall = wallperception.PerceiveForce(context, current, nextNodeVector, radiusAgent);
-            var vFromAgents = fireperception.PerceiveForce(context, current, nextNodeVector, radiusAgent);
+            var vFromFire = fireperception.PerceiveForce(context, current, nextNodeVector, radiusAgent);
 
             /* Simulate the desired force */
             var v_i_des = velo_direction +
-                               (vFromWall + vFromAgents + driving) * TimeInterval * 3600;
+                               (vFromWall + vFromFire + driving) * TimeInterval * 3600;
 
             /* Simulate the desired force for other moving agents */
             var collisions = new List<Collision>();
@@ -272,8 +272,8 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
                 var x_2 = pos_j.X;
                 var y_2 = pos_j.Z;
                 var r_1 = radiusAgent;
-                // The other agent's radius is taken from steepness (0.1), equal to radiusAgent.
-                var r_2 = steepness;
+                // The other agent is taken to be as large as this one.
+                var r_2 = radiusOtherAgent;
                 var diff_v = v_i_des - v_j2;
                 var d_x = diff_v.X;
                 var d_y = diff_v.Y;
@@ -343,11 +343,11 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
                 foreach (Collision col in collisions)
                 {
                     // Sooner collisions weigh more: time 0 counts fully, time 2 counts 1/4.
-                    attraction += ComputeEvasiveForce(this.Agent, col, v_i_des, radiusAgent, steepness) *
+                    attraction += ComputeEvasiveForce(this.Agent, col, v_i_des, radiusAgent, radiusOtherAgent) *
                                   (col.Time.IsZero() ? 1 : 1 / (col.Time * 2));
                 }
 
-                var F = driving + vFromWall + vFromAgents + attraction + randVect;
+                var F = driving + vFromWall + vFromFire + attraction + randVect;
                 var v_i = IntegrateForce(F);
 
                 var nxt_vec = v_i_des + v_i;
@@ -359,7 +359,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
                 while (CheckWall(this.Agent, nxt_vec, ref velocity) == false)
                 {
                     vFromWall = wallperception.PerceiveForce(context, current, nextNodeVector, radiusAgent, ++wallSteepness);
-                    F = driving + vFromWall + vFromAgents + attraction + randVect;
+                    F = driving + vFromWall + vFromFire + attraction + randVect;
                     v_i = IntegrateForce(F);
                     nxt_vec = v_i_des + v_i;
                 }
@@ -387,7 +387,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
             #endregion
 
 
-            var v_i_total = driving + vFromWall + vFromAgents;
+            var v_i_total = driving + vFromWall + vFromFire;
             // Random push only once the agent has begun backtracking, to shake it out of a stall.
             if (backwardingCounter > 0)
             {
@@ -403,7 +403,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
             while (CheckWall(this.Agent, next_vec2, ref velocity) == false)
             {
                 vFromWall = wallperception.PerceiveForce(context, current, nextNodeVector, radiusAgent, ++wallSteepness2);
-                v_i_total = driving + vFromWall + vFromAgents + (backwardingCounter > 0 ? randVect : new Vector2(0, 0));
+                v_i_total = driving + vFromWall + vFromFire + (backwardingCounter > 0 ? randVect : new Vector2(0, 0));
                 v_i_end = IntegrateForce(v_i_total);
                 next_vec2 = v_i_des + v_i_end;
             }
@@ -527,7 +527,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
             var backward = true;
             // A new intermediate target resets the count, and the distance to it is where the
             // next comparison starts.
-            if (lastNextIntermidiateTarget != nextIntermediateTarget)
+            if (lastNextIntermediateTarget != nextIntermediateTarget)
             {
                 backwardingCounter = 0;
                 lastDistance = agent.Location.ToVector2().Distance(nextIntermediateTarget);
@@ -549,7 +549,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
                            distanceToNeighbor;
             }
 
-            lastNextIntermidiateTarget = nextIntermediateTarget;
+            lastNextIntermediateTarget = nextIntermediateTarget;
 
             if (!backward && (backwardingCounter >= MAX_BACKCOUNT))
             {
@@ -585,7 +585,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
             foreach (var segment in this.Agent.GlobalData.Segments)
             {
                 var targetSegment = new LineSegment(loc, loc + dir, segment.Height);
-                if (segment.TryIntersect2(targetSegment, out var hitPoint, true))
+                if (segment.TryIntersect(targetSegment, out var hitPoint, true))
                 {
                     var traveledDist = loc - new Vector2(hitPoint.X, hitPoint.Z);
                     // Scales the interval by the share of the step before the hit, less a 1e-3

@@ -58,7 +58,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
                 // the step crosses.
                 foreach (var segment in this.Agent.GlobalData.Segments.OrderBy(x => vlocation.Distance(x)))
                 {
-                    if (segment.TryIntersect2(targetSegment, false))
+                    if (segment.TryIntersect(targetSegment, false))
                     {
                         var angle = segment.Angle(targetSegment);
                         // A near head-on hit (within one degree of 90) would reflect straight

@@ -110,16 +110,16 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent
         {
             // Conditional branches are tried first, in order, and the first true one wins.
             // Otherwise the first unconditional branch is used, or null if there is none.
-            var branchTransition = new List<ITransition>(transitions);
+            var branchTransitions = new List<ITransition>(transitions);
 
-            foreach (var transition in branchTransition.Where(x => x.IsBranchCondition))
+            foreach (var transition in branchTransitions.Where(x => x.IsBranchCondition))
             {
                 if (stateMachine.CheckBranchCondition(transition))
                 {
                     return transition;
                 }
             }
-            return branchTransition.FirstOrDefault(x => !x.IsBranchCondition);
+            return branchTransitions.FirstOrDefault(x => !x.IsBranchCondition);
         }
 
         /// <summary>

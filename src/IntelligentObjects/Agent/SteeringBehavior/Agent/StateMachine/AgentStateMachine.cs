@@ -182,34 +182,33 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
                         return;
                     }
 
-                    // Named subState, but this holds the superstate of the state just entered.
-                    ICompositeState subState = machine.State.SuperState;
+                    ICompositeState superState = machine.State.SuperState;
 
-                    if (subState != null)
+                    if (superState != null)
                     {
                         // Shallow and deep history at the direct parent remember the leaf that
                         // was entered.
-                        foreach (var historyShape in subState.SubStates.OfType<IHistoryState>())
+                        foreach (var historyShape in superState.SubStates.OfType<IHistoryState>())
                         {
                             historyShape.MostRecentlyVisitedState = machine.State;
                             historyShape.MostRecentlyDeepVisitedState = machine.State;
                         }
 
-                        ICompositeState lastSubState = subState;
+                        ICompositeState lastSubState = superState;
 
                         // Higher levels remember the child composite on the path for shallow
                         // history, and the leaf for deep history.
-                        while (subState.SuperState != null)
+                        while (superState.SuperState != null)
                         {
-                            subState = subState.SuperState;
+                            superState = superState.SuperState;
 
-                            foreach (var historyShape in subState.SubStates.OfType<IHistoryState>())
+                            foreach (var historyShape in superState.SubStates.OfType<IHistoryState>())
                             {
                                 historyShape.MostRecentlyVisitedState = lastSubState;
                                 historyShape.MostRecentlyDeepVisitedState = machine.State;
                             }
 
-                            lastSubState = subState;
+                            lastSubState = superState;
                         }
                     }
                 });
