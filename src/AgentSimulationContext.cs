@@ -120,7 +120,7 @@ namespace TeltaLix
         /// </summary>
         private Task<bool> CheckForActiveModelChangeAsync(CancellationToken token)
         {
-            var task = Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew(() =>
             {
                 while (!token.IsCancellationRequested)
                 {
@@ -135,7 +135,6 @@ namespace TeltaLix
 
                 return false;
             }, TaskCreationOptions.LongRunning);
-            return task;
         }
 
         public event EventHandler ActiveModelChanged;
@@ -178,7 +177,7 @@ namespace TeltaLix
         /// </summary>
         private Task<Tuple<bool, IModel>> CheckForModelChangesAsync(bool init, CancellationToken token)
         {
-            var task = Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew(() =>
             {
                 while (!token.IsCancellationRequested)
                 {
@@ -208,7 +207,6 @@ namespace TeltaLix
 
                 return new Tuple<bool, IModel>(false, null);
             }, TaskCreationOptions.LongRunning);
-            return task;
         }
 
         private bool CheckForModelChanges(IModel model)

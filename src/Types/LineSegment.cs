@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
 using TeltaLix.Types.Extensions;
 
 namespace TeltaLix.Types
@@ -120,8 +119,7 @@ namespace TeltaLix.Types
 
         public bool TryIntersect( LineSegment other,  bool considerOverlapAsIntersect = false )
         {
-            Vector3 dummy;
-            return TryIntersect( other, out dummy, considerOverlapAsIntersect );
+            return TryIntersect( other, out _, considerOverlapAsIntersect );
         }
 
         public bool Contains(Vector3 vector)
@@ -144,7 +142,7 @@ namespace TeltaLix.Types
             // Points on the line count when they are an end point or lie inside the bounding box,
             // its edges included, so a segment parallel to an axis accepts the points between its
             // ends.
-            if (((recipLen - 0d).IsZero()))
+            if (recipLen.IsZero())
             {
                 if (vector == Start || vector == End)
                     rVal = true;

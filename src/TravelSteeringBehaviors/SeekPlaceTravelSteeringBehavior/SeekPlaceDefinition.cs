@@ -185,7 +185,7 @@ namespace TeltaLix.TravelSteeringBehaviors.SeekPlaceTravelSteeringBehavior
                     // m at 1/30 gives 1.5, which becomes cell 2.
                     var xa = Convert.ToInt32(Math.Round((point.X + dx) * resolution, 0, MidpointRounding.AwayFromZero));
                     var za = Convert.ToInt32(Math.Round((point.Z + dz) * resolution, 0, MidpointRounding.AwayFromZero));
-                    var vec = new Vector2(Convert.ToDouble(xa), Convert.ToDouble(za));
+                    var vec = new Vector2(xa, za);
                     foreach (var vector in vectors)
                     {
                         var vec2 = vec + vector;

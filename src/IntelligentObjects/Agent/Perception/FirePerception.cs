@@ -28,7 +28,6 @@ namespace TeltaLix.IntelligentObjects.Agent.Perception
             var now = context.CurrentTime();
             var forceAll = new Vector2(0, 0);
 
-            var k = steepness;
             var d_dis = 1;
             foreach (var currentFire in globalData.Fires.Refresh()
                          .Where(x => x.Occurring < now && x.Spreading > 0))
@@ -40,7 +39,7 @@ namespace TeltaLix.IntelligentObjects.Agent.Perception
                     var segDir = currentLocation - currentFire.Location.ToVector2();
                     // The push is not normalized, so it grows with distance before being scaled.
                     // Max(d, 1) keeps the divisor from reaching zero near the fire centre.
-                    force = segDir * (Math.Abs(d_dis + radiusAgent - d) / Math.Pow(Math.Max(d, 1) - radiusAgent, k));
+                    force = segDir * (Math.Abs(d_dis + radiusAgent - d) / Math.Pow(Math.Max(d, 1) - radiusAgent, steepness));
                 }
                 else
                 {

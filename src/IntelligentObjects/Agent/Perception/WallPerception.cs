@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using SimioAPI;
 using TeltaLix.Extensions;
@@ -24,9 +25,7 @@ namespace TeltaLix.IntelligentObjects.Agent.Perception
             var d_low = 0.1; // crossing segment
 
             // compute distances between agent and this of segmets
-            var segmentDistByVector =
-                Enumerable.ToList(Enumerable.Repeat(new Tuple<LineSegment, Vector2>(default(LineSegment), default(Vector2)),
-                    0));
+            var segmentDistByVector = new List<Tuple<LineSegment, Vector2>>();
 
             foreach (var segment in globalData.Segments)
             {

@@ -458,7 +458,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
 
             while (t <= h)
             {
-                v_i += (F / 1) * 10e-4f;
+                v_i += F * 10e-4f;
                 x_i += v_i * 10e-4f;
                 t += 10e-4f;
             }
@@ -513,8 +513,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior
                 F = 0;
             }
 
-            var vEnd = F * e;
-            return vEnd;
+            return F * e;
         }
 
         /// <summary>

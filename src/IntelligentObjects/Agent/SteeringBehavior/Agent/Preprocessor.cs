@@ -23,8 +23,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent
 
             foreach (var messagePerception in perceptionValues.OfType<ICommunicationPerceptionValue>())
             {
-                var message = messagePerception.Message;
-                result.Add(message);
+                result.Add(messagePerception.Message);
             }
 
             return result;

@@ -125,9 +125,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
             }
 
             // Warnings are reported but do not fail validation; only Error-level messages do.
-            bool result = !this.validationResult.Any((ValidationMessage x) => x.Level == ValidationMessageLevel.Error);
-
-            return result;
+            return !this.validationResult.Any((ValidationMessage x) => x.Level == ValidationMessageLevel.Error);
         }
 
         public bool IsEmpty => !this.stateList.Any();
@@ -374,16 +372,12 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
         {
             // Single throws unless exactly one non-ignored state is the entry point state;
             // ValidateBeforeBuild reports that case first.
-            IEntryPoint result = this.stateList.Single(x => x.IsEntryPointState).EntryPoint;
-
-            return result;
+            return this.stateList.Single(x => x.IsEntryPointState).EntryPoint;
         }
 
         private IState GetEntryPointState()
         {
-            IState result = this.stateList.Single(x => x.IsEntryPointState).GetInnerState();
-
-            return result;
+            return this.stateList.Single(x => x.IsEntryPointState).GetInnerState();
         }
 
         private void CreateClass()
@@ -518,14 +512,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
 
             public void Fire(ITransition transition)
             {
-                try
-                {
-                    this.machine.Fire(transition);
-                }
-                catch
-                {
-                    throw;
-                }
+                this.machine.Fire(transition);
             }
 
             public void Fire<TArg0>(ITransition transition, TArg0 arg0)
@@ -559,25 +546,21 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine
             public bool CheckCondition(ITransition transition)
             {
                 var condition = this.codeProvider.GetAction(this.agentTypeBase, transition, nameof(SimioAgentState.Condition));
-                bool result = (bool)condition();
 
-                return result;
+                return (bool)condition();
             }
 
             public bool CheckBranchCondition(ITransition transition)
             {
                 var condition = this.codeProvider.GetAction(this.agentTypeBase, transition, nameof(SimioAgentState.BranchCondition));
-                bool result = (bool)condition();
 
-                return result;
+                return (bool)condition();
             }
 
             public bool CheckTimeoutOrRate(ITransition transition)
             {
                 // Due when the scheduled time is not later than the current simulation time.
-                var result= transition.GetRuntime(this.agent).ScheduledTime <= AgentLibraryAddIn.Context.ExecutionContext.CurrentTime;
-
-                return result;
+                return transition.GetRuntime(this.agent).ScheduledTime <= AgentLibraryAddIn.Context.ExecutionContext.CurrentTime;
             }
 
             public void ExecuteOnStartup()

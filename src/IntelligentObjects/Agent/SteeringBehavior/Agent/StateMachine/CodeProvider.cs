@@ -109,8 +109,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine 
                 }
             }
 
-            var success = validationResult.All(x => x.Level != ValidationMessageLevel.Error);
-            return success;
+            return validationResult.All(x => x.Level != ValidationMessageLevel.Error);
         }
 
         public AgentTypeBase CreateAgentTypeBase(IAgentType agentType, AgentBase agent) {
@@ -176,8 +175,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine 
 
             // One file per model name, shared by every CodeProvider working on a model with that
             // name.
-            var result = Path.Combine(directory, model.Name + "Model.cs");
-            return result;
+            return Path.Combine(directory, model.Name + "Model.cs");
         }
 
         private string WriteCodeToFile(string code) {

@@ -84,8 +84,7 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine.
         public T GetStateValue<T>(string stateName)
         {
             var state = AgentLibraryAddIn.Context.ExecutionContext.CurrentFacility.States[stateName];
-            var val = state.GetStateValue();
-            return (T)val;
+            return (T)state.GetStateValue();
         }
         
         public void SetStateValue(string stateName, object value)
@@ -96,9 +95,8 @@ namespace TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine.
 
         public Dictionary<String, object> GetStates()
         {
-            var states = AgentLibraryAddIn.Context.ExecutionContext.CurrentFacility
+            return AgentLibraryAddIn.Context.ExecutionContext.CurrentFacility
                 .States.ToDictionary(state => state.Name, state => state.GetStateValue());
-            return states;
         }
     }
 }
