@@ -2,7 +2,9 @@ using Easy.MessageHub;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using TeltaLix.Common.JsonDotNet.CustomContractResolvers;
+using TeltaLix.IntelligentObjects.Agent.SteeringBehavior.Agent.StateMachine.Script;
 using TeltaLix.TravelSteeringBehaviors;
+using TeltaLix.UI.Shapes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -336,8 +338,8 @@ namespace TeltaLix
                 // alone raise no ModelChanged.
                 serializer.Serialize(writer,
                     properties.Where(x =>
-                            x.Name != "StateChart" && x.Name != "AgentTypeStateChartProperties" &&
-                            x.Name != "StateMachineFunctions")
+                            x.Name != AgentType.StateChartProperty && x.Name != AgentType.PropertiesProperty &&
+                            x.Name != FunctionList.PropertyName)
                         .ToArray());
             }
 

@@ -1,5 +1,6 @@
 using SimioAPI;
 using TeltaLix.Types;
+using TeltaLix.Types.Extensions;
 using System;
 
 namespace TeltaLix.Extensions
@@ -30,7 +31,7 @@ namespace TeltaLix.Extensions
                             Math.Max(Math.Abs(b.Y), Math.Abs(b.Z))
                         )
                     )
-                )) * 1e-10);
+                )) * DoubleExtension.EPSILON);
             }
 
             public static bool IsAboutEqual(this FacilityLocation a, FacilityLocation b, double epsilon) {

@@ -50,7 +50,7 @@ namespace TeltaLix.IntelligentObjects
 		{
 			var complexGatewayList = new ComplexGatewayList(data, executionContext);
 			foreach (var intelligentObject in AgentLibraryAddIn.Context.DesignContext.ActiveModel.Facility.IntelligentObjects
-				         .Where(x => x.TypeName == "ComplexGateway"))
+				         .Where(x => x.TypeName == Constants.SimioObjectTypeNames.ComplexGateway))
 				complexGatewayList.Add(new ComplexGateway(executionContext, intelligentObject, data));
 
 			// Parent links are resolved only after every zone has been read, so a parent may
